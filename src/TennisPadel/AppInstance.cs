@@ -1,0 +1,69 @@
+using System.Diagnostics;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
+using TennisPadel_ClientServerShared;
+using TennisPadelBL;
+using TennisPadelBL.SignalR;
+using TennisPadelBL.Storage;
+
+namespace TennisPadel
+{
+    public partial class AppInstance : IAppInstance
+    {
+        public static bool IsScreenRound = false;
+
+        private static IAppInstance? instance = null;
+
+        public Rules Rules { get; set; } = Rules.Instance;
+        #region Azure Appservice
+        public IStorageFunctions GetStorageFunctions(string partitionKey)
+        {
+            ArgumentNullException.ThrowIfNull(LoggerFactoryDefault, nameof(LoggerFactoryDefault));  
+            return new StorageFunctions("https://scores-service.example/", partitionKey, AppId, LoggerFactoryDefault);
+        }
+
+        public IStorageFunctions GetPairingStorageFunctions()
+        {
+            return new StorageFunctions("https://scores-service.example/", RandomStringGenerator.Instance.GetPlayerId(), AppId, new NullLoggerFactory());
+        }
+
+        #endregion
+
+        public Func<string,string> GetTranslationDefault { get; set; } = default!;
+
+        public ILoggerFactory LoggerFactoryDefault { get; set; } = default!;
+
+        public ILocalStorage LocalStorageDefault { get; private set; } = default!;
+
+        public string AppId { get; private set; } = default!;
+
+        public SignalRHelper SignalRHelperDefault { get; set; } = default!;
+
+        public string SignalRConnectionClientUrl => $"https://scores-service.example/TPConnectHub";
+
+        public string SignalRMatchClientUrl => $"https://scores-service.example/TPMatchHub";
+
+        public string AppInstanceName { get; private set; } = default!;
+
+        public static async Task<IAppInstance> GetInstance()
+        {
+            while (instance == null)
+            {
+                await Task.Run(()=> { Thread.Sleep(100); });
+            }
+            return instance;
+        }
+
+        private Task RemoveStorageItem(string item)
+        {
+            SecureStorage.Default.Remove(item);
+            return Task.CompletedTask;
+        }
+
+        public static void OnAppIdInitialized(string appId, string appInstanceName)
+        {
+            Trace.Write($"AppId Initialized " + appId);            
+            instance = new AppInstance(appId, appInstanceName);
+        }
+    }
+}

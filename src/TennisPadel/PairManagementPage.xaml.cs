@@ -1,0 +1,132 @@
+/*
+ * Exposes the view model to the XAML as the page's own bindable properties, with the page serving
+ * as its own binding context. Some properties pass values straight through, and others combine
+ * view model state into panel visibility flags. RelayPropertyChanged takes a batch of changed
+ * property names. It re-raises them on the main thread and tells the affected commands to re-check
+ * whether they can run. OnAppearing loads the screen and then shows first-time help, and
+ * OnDisappearing detaches the invitation-code callback.
+ */
+using System;
+using System.CodeDom.Compiler;
+using System.Collections.Generic;
+using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Xaml;
+using Syncfusion.Maui.Buttons;
+using Syncfusion.Maui.DataGrid;
+using Syncfusion.Maui.Inputs;
+using TennisPadelBL;
+using TennisPadelBL.Model;
+
+namespace TennisPadel;
+
+public partial class PairManagementPage : ContentPage
+{
+    IAppInstance appInstance;
+    TennisPadelBL.ViewModelBase.PairManagementViewModel viewModel;
+
+    public List<PairedPlayer> PairedPlayers { get => viewModel.PairedPlayers; }
+    public bool Busy { get => viewModel.Busy; }
+    public string ErrorMessage { get => viewModel.ErrorMessage; }
+    /// <summary>
+    /// Any non-empty message shows the error panel, and the flags below all require an empty
+    /// message, so an error hides the list, add and rename panels together.
+    /// </summary>
+    public bool ErrorVisible { get => viewModel.ErrorMessage != ""; }
+    /// <summary>
+    /// The list panel shows only when no error is set and neither mode is on. For example, with no
+    /// error and AddActive true, only the add panel is visible.
+    /// </summary>
+    public bool ListAndCommandsVisible { get => viewModel.ErrorMessage == "" && !viewModel.RenameActive && !viewModel.AddActive; }
+    public bool RenameActive { get => viewModel.ErrorMessage == "" && viewModel.RenameActive; }
+    public string OldPairDescription { get => viewModel.OldPairDescription; }
+    public string RenamePairName { get => viewModel.RenamePairName; set => viewModel.RenamePairName = value; }
+    public bool AddActive { get => viewModel.ErrorMessage == "" && viewModel.AddActive; }
+    public string AddPairName { get => viewModel.AddPairName; set => viewModel.AddPairName = value; }
+    public string AddAppId { get => viewModel.AddAppId; set => viewModel.AddAppId = value; }
+    public bool AddAppIdSet { get => viewModel.AddAppIdSet; }
+    public bool AddAppIdNotSet { get => viewModel.AddAppIdNotSet; }
+    public List<string> CodeOptions { get => viewModel.CodeOptions; }
+    public string InvitationCode { get => viewModel.InvitationCode; }
+    public string SelectedCodeOption { get => viewModel.SelectedCodeOption; set => viewModel.SelectedCodeOption = value; }
+
+    public Command ActivateAddCommand { get; set; }
+    public Command AddPairCommand { get; set; }
+    public Command AddAppIdResetCommand { get; set; }
+    public Command DeactivateAddCommand { get; set; }
+    public Command DeleteSelectedCommand { get; set; }
+    public Command ActivateRenameForSelectedCommand { get; set; }
+    public Command RenamePairCommand { get; set; }
+    public Command DeactivateRenameForSelectedCommand { get; set; }
+    public Command RefreshCommand { get; set; }
+    public Command InstallWearOsCommand { get; set; }
+    /// <summary>
+    /// Lets a command require at least one selected pair, while CanInvoke1 requires exactly one.
+    /// With two pairs selected, only the first check passes, and both fail while busy.
+    /// </summary>
+    private bool CanInvoke() => viewModel.SelectedPlayers.Count > 0 && !Busy;
+    private bool CanInvoke1() => viewModel.SelectedPlayers.Count == 1 && !Busy;
+
+    private void RelayPropertyChanged(string[] propertyNames)
+    {
+        // Runs binding notifications and CanExecute re-checks on the UI thread, whatever thread
+        // the caller is on.
+        MainThread.BeginInvokeOnMainThread(() =>
+        {
+            foreach (string propertyName in propertyNames)
+            {
+                // These three feed the combined visibility flags, so every dependent flag is
+                // raised again. Otherwise the panels would keep stale visibility.
+                if (propertyName == "ErrorMessage" || propertyName == "RenameActive" || propertyName == "AddActive")
+                {
+                    OnPropertyChanged("ErrorVisible");
+                    OnPropertyChanged("ErrorMessage");
+                    OnPropertyChanged("ListAndCommandsVisible");
+                    OnPropertyChanged("RenameActive");
+                    OnPropertyChanged("AddActive");
+                }
+                else
+                {
+                    OnPropertyChanged(propertyName);
+                }
+                // The selection count decides whether delete and rename may run.
+                if (propertyName == "SelectedPlayers")
+                {
+                    DeleteSelectedCommand.ChangeCanExecute();
+                    ActivateRenameForSelectedCommand.ChangeCanExecute();
+                }
+                if (propertyName == "RenamePairName")
+                {
+                    RenamePairCommand.ChangeCanExecute();
+                }
+                // The add command depends on both the pair name and the app id, so a change to
+                // either re-checks it.
+                if (propertyName == "AddAppId" || propertyName == "AddPairName")
+                {
+                    AddPairCommand.ChangeCanExecute();
+                }
+            }
+        });
+    }
+
+    protected async override void OnAppearing()
+    {
+        base.OnAppearing();
+        // Awaiting the load first makes the help alert appear after the screen data.
+        await viewModel.ShowScreen();
+        await UIHelper.ShowFirstTimeHelp(appInstance, ILocalStorage.BooleanSetting.PairDevicesPageFirstTime, DisplayAlert);
+    }
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        // Codes received after leaving the page no longer reach its view model.
+        appInstance.SignalRHelperDefault.OnCodeReceived = null;
+    }
+    private void NavigateToMain()
+    {
+        // The "//" prefix makes an absolute Shell route, which replaces the navigation stack
+        // instead of pushing onto it.
+        MainThread.BeginInvokeOnMainThread(async () => await Shell.Current.GoToAsync("//MainPage"));
+    }
+}

@@ -1,0 +1,7 @@
+namespace TennisPadel_ClientServerShared;
+
+public enum Players
+{
+    Player1,
+    Player2,
+}
