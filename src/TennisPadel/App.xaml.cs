@@ -1,5 +1,4 @@
 using Syncfusion.Licensing;
-using Microsoft.Maui.Controls.PlatformConfiguration.AndroidSpecific;
 using Window = Microsoft.Maui.Controls.Window;
 
 namespace TennisPadel;

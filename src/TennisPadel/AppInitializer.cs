@@ -1,10 +1,43 @@
 using Microsoft.ApplicationInsights.Extensibility;
+using Microsoft.AppCenter.Crashes;
+using TennisPadel_ClientServerShared;
 using TennisPadelBL;
 
 namespace TennisPadel;
 internal partial class AppInitializer: IMauiInitializeService, ITelemetryInitializer
 {
     public static Exception? LatestException { get; set; } = null;
+
+    /// <summary>
+    /// Loads the stored app id and player id, creating and storing them on the first start, and
+    /// then makes the app instance that the pages wait for.
+    /// </summary>
+    public void Initialize(IServiceProvider services)
+    {
+        Task.Run(async () =>
+        {
+            try
+            {
+                var localStorage = new LocalStorage(SecureStorage.Default.GetAsync, SecureStorage.Default.SetAsync, RemoveStorageItem);
+                string appId = await localStorage.GetString(ILocalStorage.StringSetting.AppId);
+                if (string.IsNullOrEmpty(appId))
+                {
+                    appId = RandomStringGenerator.Instance.GetAppId();
+                    await localStorage.SetString(ILocalStorage.StringSetting.AppId, appId);
+                }
+                if (string.IsNullOrEmpty(await localStorage.GetString(ILocalStorage.StringSetting.PartitionKey)))
+                {
+                    await localStorage.SetString(ILocalStorage.StringSetting.PartitionKey, RandomStringGenerator.Instance.GetPlayerId());
+                }
+                AppInstance.OnAppIdInitialized(appId, DeviceInfo.Current.Name);
+            }
+            catch (Exception exc)
+            {
+                LatestException = exc;
+                Crashes.TrackError(exc);
+            }
+        });
+    }
 
     public void Initialize(Microsoft.ApplicationInsights.Channel.ITelemetry telemetry)
     {

@@ -14,17 +14,26 @@ namespace TennisPadel
 
         private static IAppInstance? instance = null;
 
-        public Rules Rules { get; set; } = Rules.Instance;
+        private AppInstance(string appId, string appInstanceName)
+        {
+            AppId = appId;
+            AppInstanceName = appInstanceName;
+            LocalStorageDefault = new LocalStorage(SecureStorage.Default.GetAsync, SecureStorage.Default.SetAsync, RemoveStorageItem);
+            GetTranslationDefault = UIHelper.GetTranslation;
+            SignalRHelperDefault = new SignalRHelper(this);
+        }
+
+        public Rules Rules { get; set; }
         #region Azure Appservice
         public IStorageFunctions GetStorageFunctions(string partitionKey)
         {
             ArgumentNullException.ThrowIfNull(LoggerFactoryDefault, nameof(LoggerFactoryDefault));  
-            return new StorageFunctions("https://scores-service.example/", partitionKey, AppId, LoggerFactoryDefault);
+            return new StorageFunctions(LocalStorage.API_URL, partitionKey, AppId, LoggerFactoryDefault);
         }
 
         public IStorageFunctions GetPairingStorageFunctions()
         {
-            return new StorageFunctions("https://scores-service.example/", RandomStringGenerator.Instance.GetPlayerId(), AppId, new NullLoggerFactory());
+            return new StorageFunctions(LocalStorage.API_URL, RandomStringGenerator.Instance.GetPlayerId(), AppId, new NullLoggerFactory());
         }
 
         #endregion
@@ -39,9 +48,9 @@ namespace TennisPadel
 
         public SignalRHelper SignalRHelperDefault { get; set; } = default!;
 
-        public string SignalRConnectionClientUrl => $"https://scores-service.example/TPConnectHub";
+        public string SignalRConnectionClientUrl => LocalStorage.SIGNALR_CONNECT_URL;
 
-        public string SignalRMatchClientUrl => $"https://scores-service.example/TPMatchHub";
+        public string SignalRMatchClientUrl => LocalStorage.SIGNALR_MATCH_URL;
 
         public string AppInstanceName { get; private set; } = default!;
 

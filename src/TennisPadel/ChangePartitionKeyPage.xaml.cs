@@ -2,14 +2,11 @@ using System;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using NetworkState = Microsoft.Maui.Networking.NetworkState;
 using Microsoft.Extensions.Logging;
 using TennisPadelBL;
 using TennisPadelBL.Storage;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Maui.Graphics.Text;
-using static TennisPadel_ClientServerShared.NetworkMessages.MessageToClient;
-using static TennisPadel_ClientServerShared.NetworkMessages.MessageToServer;
 using TennisPadel_ClientServerShared;
 using static TennisPadelBL.ILocalStorage;
 using System.Security.Cryptography;
@@ -118,7 +115,7 @@ public partial class ChangePartitionKeyPage : ContentPage
             return;
         }
         Busy = true;
-        StorageFunctions storage = new StorageFunctions("https://scoreboard-api.example/", NewPartitionKey, AppId, loggerFactory);
+        StorageFunctions storage = new StorageFunctions(LocalStorage.API_URL, NewPartitionKey, AppId, loggerFactory);
 
         try {
             if (await storage.HasWritePermissions(AppId)) {

@@ -8,7 +8,6 @@ using System.Globalization;
 using System.Linq;
 using TennisPadelBL;
 using TennisPadelBL.Model;
-using TennisPadelBL.UI;
 using TennisPadel_ClientServerShared;
 using Color = Microsoft.Maui.Graphics.Color;
 
@@ -109,7 +108,7 @@ public partial class CopyMatchesPage : ContentPage
     }
     private async void OpenInBrowser()
     {
-        Uri uri = new Uri("https://stats.example/Statistics//" + PlayerId);
+        Uri uri = new Uri(LocalStorage.WEB_URL + PlayerId);
         await Browser.Default.OpenAsync(uri, BrowserLaunchMode.SystemPreferred);
     }
 

@@ -120,7 +120,7 @@ public partial class GameSettingsPage : ContentPage
     {
         if (WinDirectlyOn50 == rules.WinDirectlyOn50 &&
             Sets == rules.Sets &&
-            TieBreak == rules.TieBreak)
+            TieBreak == rules.TieBreakInUse)
         {
             return true;
         }
@@ -140,14 +140,15 @@ public partial class GameSettingsPage : ContentPage
                 appInstance.Rules.Sets = Sets;
                 appInstance.Rules.WinDirectlyOn50 = WinDirectlyOn50;
                 appInstance.Rules.TieBreakInUse = TieBreak;
-                appInstance.Rules.SideChangeRule = SideChangeRule;
+                string sideChangeRule = await appInstance.LocalStorageDefault.GetString(StringSetting.SideChange);
+                appInstance.Rules.SideChangeRule = sideChangeRule;
                 if (appInstance.Rules.PlayerScores.Values.Select(s => s.Points + s.Games + s.Sets).Sum() > 0)
                 {
                     await DisplayAlert("Varoitus", "Asetukset astuvat voimaan vain tästä eteenpäin, voit palata Peru toiminnolla taaksepäin ja syöttää pisteet uudelleen niin pisteet noudattavat uusia sääntöjä.", "Ok");
                 }
                   
                 await appInstance.Rules.StorageFunctions.UpdateMatchSettings(appInstance.Rules.MatchId,
-                    WinDirectlyOn50, Sets, TieBreak, SideChangeRule);
+                    WinDirectlyOn50, Sets, TieBreak, sideChangeRule);
 
                 MatchClient? matchClient = appInstance.SignalRHelperDefault.GetMatchClient();
                 if (matchClient != null)

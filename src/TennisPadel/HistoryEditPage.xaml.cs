@@ -6,9 +6,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using TennisPadelBL;
 using TennisPadelBL.Model;
-using TennisPadelBL.NetService;
-using TennisPadelDAL;
-using TennisPadelUtil.Exceptions;
 using TennisPadel_ClientServerShared;
 
 namespace TennisPadel;

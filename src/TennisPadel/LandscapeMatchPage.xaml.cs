@@ -3,8 +3,9 @@ using System;
 using System.Threading.Tasks;
 using TennisPadelBL;
 using TennisPadelBL.ViewModelBase;
-using TennisPadelBL.Notification;
+#if ANDROID
 using Android.Content.PM;
+#endif
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Extensions.Logging;
@@ -167,11 +168,13 @@ namespace TennisPadel
         protected async override void OnAppearing()
         {
             base.OnAppearing();
+#if ANDROID
             if (Platform.CurrentActivity is not null)
             {
                 Platform.CurrentActivity.RequestedOrientation = ScreenOrientation.Landscape;
                 Platform.CurrentActivity.RequestedOrientation = ScreenOrientation.Locked;
             }
+#endif
             NameZoom = await appInstance.LocalStorageDefault.GetDouble(ILocalStorage.DoubleSetting.NameZoom);
             SetZoom = await appInstance.LocalStorageDefault.GetDouble(ILocalStorage.DoubleSetting.SetZoom);
             GameZoom = await appInstance.LocalStorageDefault.GetDouble(ILocalStorage.DoubleSetting.GameZoom);

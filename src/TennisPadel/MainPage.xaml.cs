@@ -4,7 +4,9 @@ using TennisPadel_ClientServerShared;
 using Players = TennisPadel_ClientServerShared.Players;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.Extensions.Logging;
+#if ANDROID
 using Android.Content.PM;
+#endif
 
 namespace TennisPadel;
 
@@ -250,6 +252,16 @@ public partial class MainPage : ContentPage
                     UIHelper.GetTranslation("TP_ConnectionErrorMessage"), 
                     UIHelper.GetTranslation("TP_Ok"));
             }
+        }
+    }
+
+    protected override void OnSizeAllocated(double width, double height)
+    {
+        base.OnSizeAllocated(width, height);
+        // Turned sideways on the match page: show the big scores.
+        if (width > height && Application.Current is not null && Shell.Current?.CurrentPage == this)
+        {
+            Application.Current.MainPage = new LandscapeMatchPage(appInstance.LoggerFactoryDefault);
         }
     }
 

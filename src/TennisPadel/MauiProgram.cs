@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Syncfusion.Maui.Core.Hosting;
 using System.ComponentModel.Design;
-using TennisPadel.Controls;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
@@ -73,7 +72,9 @@ public static class MauiProgram
 #endif
 
         // injection de la classe encapsulant l'api vocale de Android
+#if ANDROID
         builder.Services.AddSingleton<ISpeechToText, Platforms.SpeechToTextImplementaion>();
+#endif
 
 
         var result = builder.Build();

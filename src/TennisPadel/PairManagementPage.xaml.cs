@@ -13,6 +13,7 @@ using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
+using Microsoft.Extensions.Logging;
 using Syncfusion.Maui.Buttons;
 using Syncfusion.Maui.DataGrid;
 using Syncfusion.Maui.Inputs;
@@ -61,6 +62,26 @@ public partial class PairManagementPage : ContentPage
     public Command DeactivateRenameForSelectedCommand { get; set; }
     public Command RefreshCommand { get; set; }
     public Command InstallWearOsCommand { get; set; }
+    public PairManagementPage(ILoggerFactory loggerFactory)
+    {
+        InitializeComponent();
+        appInstance = AppInstance.GetInstance().Result;
+        appInstance.LoggerFactoryDefault = loggerFactory;
+        viewModel = new TennisPadelBL.ViewModelBase.PairManagementViewModel(appInstance, RelayPropertyChanged, NavigateToMain, false);
+        ActivateAddCommand = new Command(viewModel.ActivateAdd);
+        AddPairCommand = new Command(viewModel.AddPair, () => viewModel.CanAddPair() && !Busy);
+        AddAppIdResetCommand = new Command(viewModel.AddAppIdReset);
+        DeactivateAddCommand = new Command(viewModel.DeactivateAdd);
+        DeleteSelectedCommand = new Command(viewModel.DeleteSelected, CanInvoke);
+        ActivateRenameForSelectedCommand = new Command(viewModel.ActivateRenameForSelected, CanInvoke1);
+        RenamePairCommand = new Command(viewModel.RenamePair, () => viewModel.CanRenamePair() && !Busy);
+        DeactivateRenameForSelectedCommand = new Command(viewModel.DeactivateRenameForSelected);
+        RefreshCommand = new Command(async () => await viewModel.ShowScreen());
+        InstallWearOsCommand = new Command(async () => await Browser.Default.OpenAsync(
+            new Uri("https://play.google.com/store/apps/details?id=com.ixlavia.tennispadel"), BrowserLaunchMode.SystemPreferred));
+        BindingContext = this;
+    }
+
     /// <summary>
     /// Lets a command require at least one selected pair, while CanInvoke1 requires exactly one.
     /// With two pairs selected, only the first check passes, and both fail while busy.

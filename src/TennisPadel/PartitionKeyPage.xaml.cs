@@ -1,5 +1,4 @@
 using TennisPadel_ClientServerShared;
-using TennisPadel_Shared;
 using TennisPadelBL;
 
 namespace TennisPadel;
@@ -73,7 +72,7 @@ public partial class PartitionKeyPage: ContentPage
         }
     async void OpenInBrowser()
         {
-        var uri = new Uri( "https://tp.ixlavia.com/Statistics/" + PlayerId );
+        var uri = new Uri( LocalStorage.WEB_URL + PlayerId );
         await Browser.Default.OpenAsync( uri, BrowserLaunchMode.SystemPreferred );
         }
     bool CanOpenInBrowser()

@@ -4,7 +4,9 @@
  * It clears the flag before showing the tip through the caller's alert delegate, so each tip
  * appears once. GetTranslation is a fixed lookup with a visible fallback for unknown keys.
  */
+#if ANDROID
 using Android.OS;
+#endif
 
 using static TennisPadelBL.ILocalStorage;
 

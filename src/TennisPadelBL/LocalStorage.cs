@@ -9,20 +9,20 @@ namespace TennisPadelBL
         public const string SpecialVersion = "";
 
 #if DEBUG
-        public const string WEB_URL = "https://stats.scoring.example/Statistics/";
+        public const string WEB_URL = "http://localhost:5080/Statistics/";
 #else
         public const string WEB_URL = "https://stats.scoring.example/Statistics/";
 #endif
 
 #if DEBUG
-        public const string API_URL = "https://api.scoring.example/";
+        public const string API_URL = "http://localhost:5080/";
 #else
         public const string API_URL = "https://api.scoring.example/";
 #endif
 
 #if DEBUG
-        public const string SIGNALR_CONNECT_URL = "https://api.scoring.example/TPConnectHub";
-        public const string SIGNALR_MATCH_URL = "https://api.scoring.example/TPMatchHub";
+        public const string SIGNALR_CONNECT_URL = "http://localhost:5080/TPConnectHub";
+        public const string SIGNALR_MATCH_URL = "http://localhost:5080/TPMatchHub";
 #else
         public const string SIGNALR_CONNECT_URL = "https://api.scoring.example/TPConnectHub";
         public const string SIGNALR_MATCH_URL = "https://api.scoring.example/TPMatchHub";

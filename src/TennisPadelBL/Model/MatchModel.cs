@@ -36,7 +36,7 @@ public class MatchModel
             if (!string.IsNullOrWhiteSpace(matchTable?.Player2_2))
             { countPlayer++; }
 
-            return matchTable?.MatchType ?? $" {countPlayer} {GetTranslation("TPMatchModel.PlayerCountPostfix")}" ?? "";
+            return matchTable?.MatchType ?? $" {countPlayer} {GetTranslation("TPMatchModel_PlayerCountPostfix")}" ?? "";
         }
     }
 

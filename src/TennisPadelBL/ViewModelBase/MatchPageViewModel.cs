@@ -385,12 +385,12 @@ namespace TennisPadelBL.ViewModelBase
         private async Task Rules_SignalRChange(Rules.SignalRMessages message, Players? player, Rules.Flags flags)
         {
             Refresh();
-            if (message == Rules.SignalRMessages.Undo || message == Rules.SignalRMessages.Add)
+            if (message == Rules.SignalRMessages.Undo || message == Rules.SignalRMessages.AddPoint)
             {
                 await SpeakPoints(message == Rules.SignalRMessages.Undo);
             }
 
-            if (message == Rules.SignalRMessages.Add && player != null && flags != null)
+            if (message == Rules.SignalRMessages.AddPoint && player != null && flags != null)
             {
                 await SpeakFlags(flags, player.Value);
             }

@@ -236,13 +236,13 @@ namespace TennisPadelBL.ViewModelBase
                 AppInstanceDefault.Rules = await Rules.InitializeNewGame(
                     matchId: matchId,
                     sets: await AppInstanceDefault.LocalStorageDefault.GetBoolean(BooleanSetting.Sets),
-                    goldenPoint: await AppInstanceDefault.LocalStorageDefault.GetBoolean(BooleanSetting.GoldenPoint),
-                    tiebreak: await AppInstanceDefault.LocalStorageDefault.GetBoolean(BooleanSetting.Tiebreak),
+                    winDirectlyOn50: await AppInstanceDefault.LocalStorageDefault.GetBoolean(BooleanSetting.GoldenPoint),
+                    tieBreakInUse: await AppInstanceDefault.LocalStorageDefault.GetBoolean(BooleanSetting.Tiebreak),
                     sideChangeRule: await AppInstanceDefault.LocalStorageDefault.GetString(StringSetting.SideChange),
                     matchType: MatchType,
                     players: players,
                     loggerFactory: LoggerFactoryDefault,
-                    storage: storageFunctions);
+                    storageFunctions: storageFunctions);
 
                 var pairs = await storageFunctions.RetrievePairs();
                 if (pairs != null && pairs.Count > 0)
@@ -322,7 +322,7 @@ namespace TennisPadelBL.ViewModelBase
                 {
                     reJoinSucceeded = await AppInstanceDefault.SignalRHelperDefault.SignalRReJoinGame(
                        matchId: latestMatchId,
-                       timeoutInSeconds: 3);
+                       seconds: 3);
                 }
 
                 if (!reJoinSucceeded)

@@ -14,7 +14,6 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using TennisPadelApi.Structures.Response;
 using TennisPadelBL;
-using TennisPadelBL.ApiCallers;
 
 namespace TennisPadel_ClientServerShared.SignalR
 {
