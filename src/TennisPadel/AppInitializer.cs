@@ -14,6 +14,7 @@ internal partial class AppInitializer: IMauiInitializeService, ITelemetryInitial
     /// </summary>
     public void Initialize(IServiceProvider services)
     {
+        // Runs off the main thread and is waited for, so the instance exists before any page asks.
         Task.Run(async () =>
         {
             try
@@ -36,7 +37,7 @@ internal partial class AppInitializer: IMauiInitializeService, ITelemetryInitial
                 LatestException = exc;
                 Crashes.TrackError(exc);
             }
-        });
+        }).Wait();
     }
 
     public void Initialize(Microsoft.ApplicationInsights.Channel.ITelemetry telemetry)
