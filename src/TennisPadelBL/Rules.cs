@@ -153,6 +153,7 @@ namespace TennisPadelBL
             {
                 SetRules(match.Sets, match.WinDirectlyOn50, match.TieBreak, match.SideChangeRule,
                       Converters.GetNames(match));
+                await InitPointsFromStorage(MatchId);
             }
 
             if (OnSignalRChange != null)

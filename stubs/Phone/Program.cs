@@ -34,6 +34,12 @@ public class Phone
         {
             if (args[i] == "--storage") { storage = args[i + 1]; }
         }
+        if (args.Contains("--log"))
+        {
+            // The phone's log (logcat): the app's debug log and trace, on standard error.
+            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Error));
+            System.Diagnostics.Trace.AutoFlush = true;
+        }
         var phone = new Phone();
         phone.Start(storage);
         Console.WriteLine(Help);

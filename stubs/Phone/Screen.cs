@@ -91,6 +91,8 @@ public class Screen
             if (e.PropertyName == nameof(Window.Page)) { ShowCurrent(); }
         };
         ShowCurrent();
+        // The Shell navigates on its own (the app's GoToAsync calls); the screen follows it.
+        app.Dispatcher.StartTimer(TimeSpan.FromMilliseconds(200), () => { ShowCurrent(); return true; });
     }
 
     /// <summary>Shows the page that the window's root (a Shell's current item, or a page) points at.</summary>
@@ -101,11 +103,7 @@ public class Screen
         root.Handler ??= new ScreenHandler(context);
         if (root is Shell s)
         {
-            if (shell != s)
-            {
-                shell = s;
-                s.Navigated += (_, _) => ShowCurrent();
-            }
+            shell = s;
             if (s.CurrentItem?.CurrentItem?.CurrentItem is IShellContentController content)
             {
                 Show(content.GetOrCreateContent());
