@@ -148,7 +148,7 @@ public class Phone
             object value = p.GetValue(page);
             if (value is ICommand command)
             {
-                commands.Add(p.Name + (command.CanExecute(null) ? "" : " (disabled)"));
+                commands.Add(p.Name + (CanExecute(command) ? "" : " (disabled)"));
             }
             else if (value is IEnumerable list and not string)
             {
@@ -162,6 +162,12 @@ public class Phone
             }
         }
         Console.WriteLine("commands: " + string.Join(", ", commands));
+    }
+
+    private static bool CanExecute(ICommand command)
+    {
+        try { return command.CanExecute(null); }
+        catch { return false; }
     }
 
     private static object ConvertTo(string value, Type type) =>
