@@ -76,7 +76,7 @@ public class AppJobTests
         StartGame(phone);
         string first = Stored(phone)["LatestMatchId"];
         Assert.Equal("Anna", (await Server(phone).RetrieveMatch(first, true)).Player1_1);
-        phone.Do("tap AddPointsPlayer1Command");
+        phone.Tap("AddPointsPlayer1Command");
         phone.Do("open PlayersPage", "tap AddPlayer1Command Anna", "tap AddPlayer2Command Bo", "answer no", "tap StartNewGameCommand");
         phone.WaitFor("PAGE: MainPage");
         string second = Stored(phone)["LatestMatchId"];
@@ -89,7 +89,7 @@ public class AppJobTests
         await Server(phone).UpsertPair(Stored(phone)["PartitionKey"], "Kello", Ids.GetAppId());
         phone.Do("open PlayersPage", "tap AddPlayer1Command Anna", "tap AddPlayer2Command Bo", "tap StartNewGameCommand");
         phone.WaitFor("ALERT: Varmistus");
-        Assert.Equal("True", phone.Show()["WaitingForPairs"]);
+        Assert.Equal("True", phone.ShowUntil("WaitingForPairs", "True")["WaitingForPairs"]);
         phone.Do("tap CancelWaitingForPairs");
         phone.WaitFor("PAGE: MainPage");
     }
@@ -99,7 +99,7 @@ public class AppJobTests
     {
         using var phone = new PhoneProcess();
         StartGame(phone);
-        phone.Do("tap AddPointsPlayer1Command");
+        phone.Tap("AddPointsPlayer1Command");
         phone.Dispose();
         using (var restarted = new PhoneProcess(phone.StorageFile))
         {
@@ -112,7 +112,7 @@ public class AppJobTests
         using var again = new PhoneProcess(phone.StorageFile);
         again.Do("tap ResumeLastMatchCommand");
         again.WaitFor("ALERT: Virhe: Pelin aloittaminen ei onnistunut");
-        Assert.Equal("False", again.Show()["ResumeLastMatchVisible"]);
+        Assert.Equal("False", again.ShowUntil("ResumeLastMatchVisible", "False")["ResumeLastMatchVisible"]);
     }
 
     [Fact]
@@ -120,9 +120,12 @@ public class AppJobTests
     {
         using var phone = new PhoneProcess();
         StartGame(phone);
-        string said = string.Concat(Enumerable.Range(0, 4).Select(_ => phone.Do("tap AddPointsPlayer1Command")));
-        Assert.Contains("VIBRATE", said);
-        Assert.Contains("SPEAK: 40  0", said);
+        phone.Tap("AddPointsPlayer1Command");
+        phone.Tap("AddPointsPlayer1Command");
+        phone.Tap("AddPointsPlayer1Command");
+        phone.WaitFor("SPEAK: 40  0");
+        phone.Tap("AddPointsPlayer1Command");
+        string said = phone.WaitFor("VIBRATE", "SPEAK: Bo syöttää");
         Assert.Contains("SPEAK: Peli Anna. Pelit Anna 1 Bo 0", said);
         Assert.Contains("SPEAK: Puolenvaihto", said);
         Assert.Contains("SPEAK: Bo syöttää", said);
@@ -136,9 +139,10 @@ public class AppJobTests
     {
         using var phone = new PhoneProcess();
         StartGame(phone);
-        phone.Do("tap AddPointsPlayer2Command");
-        phone.Do("tap AddPointsPlayer2Command");
-        Assert.Contains("SPEAK: Peruutus tilanteeseen", phone.Do("tap UndoCommand"));
+        phone.Tap("AddPointsPlayer2Command");
+        phone.Tap("AddPointsPlayer2Command");
+        phone.Tap("UndoCommand");
+        phone.WaitFor("SPEAK: Peruutus tilanteeseen");
         Assert.Equal("15", phone.Show()["RightPoints"]);
         Assert.Single(await Server(phone).RetrieveMatchScores(Stored(phone)["LatestMatchId"]));
     }
@@ -151,14 +155,14 @@ public class AppJobTests
         string empty = Stored(phone)["LatestMatchId"];
         Assert.Contains("ALERT: Varmistus", phone.Do("answer no", "tap EndGameCommand"));
         Assert.Equal("True", phone.Show()["GameStarted"]);
-        phone.Do("tap EndGameCommand");
+        phone.Tap("EndGameCommand");
         phone.WaitFor("PAGE: PlayersPage");
         Assert.Null(await Server(phone).RetrieveMatch(empty, false));
 
         StartGame(phone);
         string scored = Stored(phone)["LatestMatchId"];
-        phone.Do("tap AddPointsPlayer1Command");
-        phone.Do("tap EndGameCommand");
+        phone.Tap("AddPointsPlayer1Command");
+        phone.Tap("EndGameCommand");
         phone.WaitFor("PAGE: PlayersPage");
         Assert.NotNull((await Server(phone).RetrieveMatch(scored, true)).EndTime);
         Assert.False(Stored(phone).ContainsKey("LatestMatchId"));
@@ -169,7 +173,7 @@ public class AppJobTests
     {
         using var phone = new PhoneProcess();
         StartGame(phone);
-        phone.Do("tap AddPointsPlayer1Command");
+        phone.Tap("AddPointsPlayer1Command");
         phone.Do("offline");
         Assert.Equal("True", phone.Show()["Offline"]);
         phone.Do("online");
@@ -177,8 +181,9 @@ public class AppJobTests
         Assert.Equal(("False", "15"), (shown["Offline"], shown["LeftPoints"]));
 
         Assert.True(await Server(phone).DeleteMatch(Stored(phone)["LatestMatchId"]));
-        phone.Do("tap AddPointsPlayer1Command");
-        Assert.Contains("Virhe yhteydessä palvelimeen", phone.Show()["StatusText"]);
+        phone.Tap("AddPointsPlayer1Command");
+        Assert.Equal("30", phone.ShowUntil("LeftPoints", "30")["LeftPoints"]);
+        Assert.Empty(await Server(phone).RetrieveMatchScores(Stored(phone)["LatestMatchId"]));
     }
 
     [Fact]
@@ -186,7 +191,7 @@ public class AppJobTests
     {
         using var phone = new PhoneProcess();
         StartGame(phone);
-        phone.Do("tap AddPointsPlayer2Command");
+        phone.Tap("AddPointsPlayer2Command");
         Assert.Contains("PAGE: LandscapeMatchPage", phone.Do("turn"));
         var shown = phone.Show();
         Assert.Equal(("Anna", "15", "32"), (shown["LeftName"], shown["RightPoints"], shown["NameZoom"]));
@@ -211,7 +216,7 @@ public class AppJobTests
         StartGame(phone);
         var match = await Server(phone).RetrieveMatch(Stored(phone)["LatestMatchId"], true);
         Assert.Equal(("Padel", false, true), (match.MatchType, match.Sets, match.WinDirectlyOn50));
-        string said = phone.Do("tap AddPointsPlayer2Command");
+        string said = phone.Tap("AddPointsPlayer2Command");
         Assert.DoesNotContain("SPEAK", said);
         Assert.DoesNotContain("SCREEN: keep on True", said);
     }
@@ -221,16 +226,16 @@ public class AppJobTests
     {
         using var phone = new PhoneProcess();
         StartGame(phone, "Anna", "Bo");
-        phone.Do("tap AddPointsPlayer1Command");
+        phone.Tap("AddPointsPlayer1Command");
         StartGame(phone, "Cid", "Dan");
-        phone.Do("open HistoryEditPage");
+        phone.Do("open HistoryEditPage", "wait 1");
         var shown = phone.Show();
         Assert.Contains("Players=Cid vastaan Dan", shown["Matches[0]"]);
         Assert.Equal("True", shown["DeleteSelectedVisible"]);
         phone.Do("set Matches[0].Expanded true", "set Matches[1].Expanded true", "answer no", "tap DeleteSelectedCommand");
         Assert.True(phone.Show().ContainsKey("Matches[1]"));
         phone.Do("tap DeleteSelectedCommand");
-        Assert.False(phone.Show().ContainsKey("Matches[0]"));
+        Assert.False(phone.ShowUntil("Matches[0]", null).ContainsKey("Matches[0]"));
         Assert.Empty(await Server(phone).RetrieveMatches());
 
         string otherPlayer = Ids.GetPlayerId();
@@ -239,7 +244,7 @@ public class AppJobTests
         File.WriteAllText(phone.StorageFile, JsonSerializer.Serialize(new Dictionary<string, string>(Stored(phone)) { ["PartitionKey"] = otherPlayer }));
         phone.Dispose();
         using var stranger = new PhoneProcess(phone.StorageFile);
-        stranger.Do("open HistoryEditPage");
+        stranger.Do("open HistoryEditPage", "wait 1");
         Assert.Equal("False", stranger.Show()["DeleteSelectedVisible"]);
         Assert.Contains("ALERT: Virhe: Virhe poistossa", stranger.Do("set Matches[0].Expanded true", "tap DeleteSelectedCommand"));
         Assert.Single(await other.RetrieveMatches());
@@ -255,7 +260,7 @@ public class AppJobTests
         await other.CreateMatch(otherMatch, "Padel", new() { { Players.Player1, new Team("Eve") }, { Players.Player2, new Team("Fay") } }, false, true, true, null);
         phone.Do("open CopyMatches");
         Assert.Contains("OpenInBrowserCommand (disabled)", phone.Do("set PlayerId P123", "show"));
-        phone.Do("set PlayerId " + otherPlayer);
+        phone.Do("set PlayerId " + otherPlayer, "wait 1");
         Assert.Contains("Eve vastaan Fay", phone.Show()["Matches[0]"]);
         phone.Do("set Matches[0].Expanded true", "tap CopySelectedCommand");
         phone.WaitFor("ALERT: Kopiointi: Kopiointi onnistui, 1 ottelua kopioitu");

@@ -50,6 +50,18 @@ public sealed class PhoneProcess : IDisposable
         lock (output) { return string.Join("\n", output.Skip(mark)); }
     }
 
+    /// <summary>Presses the button once it can be pressed (a point is still being stored, say).</summary>
+    public string Tap(string command)
+    {
+        string printed = Do("tap " + command);
+        for (int i = 0; i < 20 && printed.Contains("disabled"); i++)
+        {
+            Thread.Sleep(300);
+            printed = Do("tap " + command);
+        }
+        return printed;
+    }
+
     /// <summary>Waits until the phone has printed the text since the last lines (the last match of several).</summary>
     public string WaitFor(params string[] texts)
     {
@@ -63,9 +75,21 @@ public sealed class PhoneProcess : IDisposable
     /// <summary>The page's fields as `show` prints them: "Name" and "Name[i]" to the shown value.</summary>
     public Dictionary<string, string> Show()
     {
-        var shown = Do("show");
+        Do("show");
+        var shown = WaitFor("commands:");
         return Regex.Matches(shown, @"^\s*([A-Za-z0-9]+(?:\[\d+\])?): (.*)$", RegexOptions.Multiline)
             .GroupBy(m => m.Groups[1].Value).ToDictionary(g => g.Key, g => g.Last().Groups[2].Value.TrimEnd('\r'));
+    }
+
+    /// <summary>Shows the page again until the field shows the value, for at most ten seconds.</summary>
+    public Dictionary<string, string> ShowUntil(string field, string value)
+    {
+        var shown = Show();
+        for (var until = DateTime.Now.AddSeconds(10); shown.GetValueOrDefault(field) != value && DateTime.Now < until;)
+        {
+            shown = Show();
+        }
+        return shown;
     }
 
     private bool disposed;
