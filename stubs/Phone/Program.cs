@@ -115,7 +115,7 @@ public class Phone
 
     private async void Open(string route)
     {
-        if (Screen.Shell == null || Screen.Shown?.Parent == null && Screen.Shown is not Shell)
+        if (!Screen.HasFlyout)
         {
             Console.WriteLine("no flyout on this page");
             return;

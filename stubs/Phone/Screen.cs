@@ -65,6 +65,7 @@ public class Screen
     public Page Shown { get; private set; }
     public bool Sideways { get; private set; }
     public Shell Shell => shell;
+    public bool HasFlyout => window?.Page is Shell;
 
     public void AnswerNextAlert(bool yes) => answerNo = !yes;
 
