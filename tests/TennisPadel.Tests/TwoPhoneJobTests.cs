@@ -21,6 +21,15 @@ public class TwoPhoneJobTests
         master.WaitFor("PAGE: MainPage");
     }
 
+    /// <summary>The master starts a game, invites the joiner and scores the first point, seen on both.</summary>
+    private static void PlayTogether(PhoneProcess master, PhoneProcess joiner)
+    {
+        StartGame(master);
+        Invite(master, joiner);
+        master.Tap("AddPointsPlayer1Command");
+        joiner.WaitFor("SPEAK: 15  0");
+    }
+
     private static void Pair(PhoneProcess master, PhoneProcess joiner, string name)
     {
         master.Do("open PairManagementPage", "tap ActivateAddCommand");
@@ -47,7 +56,8 @@ public class TwoPhoneJobTests
         joiner.Do("set InvitationCode " + code, "tap JoinGameCommand");
         joiner.WaitFor("PAGE: MainPage");
         master.WaitFor("PAGE: MainPage");
-        Assert.Equal(("Anna", "Bo"), (joiner.Show()["LeftName1"], joiner.Show()["RightName1"]));
+        var shown = joiner.Show();
+        Assert.Equal(("Anna", "Bo"), (shown["LeftName1"], shown["RightName1"]));
     }
 
     [Fact]
@@ -55,15 +65,13 @@ public class TwoPhoneJobTests
     {
         using var master = new PhoneProcess();
         using var joiner = new PhoneProcess();
-        StartGame(master);
-        Invite(master, joiner);
-        master.Tap("AddPointsPlayer1Command");
-        joiner.WaitFor("SPEAK: 15  0");
+        PlayTogether(master, joiner);
         joiner.Tap("AddPointsPlayer2Command");
         master.WaitFor("SPEAK: 15  15");
         joiner.Tap("UndoCommand");
         master.WaitFor("SPEAK: Peruutus tilanteeseen");
-        Assert.Equal(("15", "0"), (master.Show()["LeftPoints"], master.Show()["RightPoints"]));
+        var shown = master.Show();
+        Assert.Equal(("15", "0"), (shown["LeftPoints"], shown["RightPoints"]));
         master.Tap("EndGameCommand");
         joiner.WaitFor("PAGE: PlayersPage");
     }
@@ -73,10 +81,7 @@ public class TwoPhoneJobTests
     {
         using var master = new PhoneProcess();
         using var joiner = new PhoneProcess();
-        StartGame(master);
-        Invite(master, joiner);
-        master.Tap("AddPointsPlayer1Command");
-        joiner.WaitFor("SPEAK: 15  0");
+        PlayTogether(master, joiner);
         joiner.Do("open GameSettingsPage", "set WinDirectlyOn50 true", "set SideChangeRule Ei puolenvaihtoja", "tap ChangeSettingsCommand");
         joiner.WaitFor("PAGE: MainPage");
         var match = await AppJobTests.Server(master).RetrieveMatch(Stored(master)["LatestMatchId"], true);
