@@ -252,7 +252,7 @@ namespace TennisPadelBL
                 History.Clear();
             }
 
-            Score lastScore = new Score();
+            Score lastScore = new Score { PlayersAreOnStartingSideAfterPoint = true };
 
             foreach (var score in scores)
             {

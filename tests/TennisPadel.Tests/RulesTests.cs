@@ -176,6 +176,10 @@ public class RulesTests
 
         storage.Match.EndTime = DateTimeOffset.Now;
         Assert.Null(Rules.InitWithMatchId("M1", storage, NullLoggerFactory.Instance).Result);
+
+        var notStarted = new RecordingStorage();
+        RecordingStorage.NewGame("Anna", "Bo", storage: notStarted);
+        Assert.True(Rules.InitWithMatchId("M1", notStarted, NullLoggerFactory.Instance).Result.PlayersAreOnStartSides);
     }
 
     [Fact]
