@@ -58,7 +58,7 @@ namespace TennisPadel
         {
             while (instance == null)
             {
-                await Task.Run(()=> { Thread.Sleep(100); });
+                await Task.Run(()=> { Thread.Sleep(100); }).ConfigureAwait(false);
             }
             return instance;
         }

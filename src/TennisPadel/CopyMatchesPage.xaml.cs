@@ -165,12 +165,22 @@ public partial class CopyMatchesPage : ContentPage
     {
         base.OnAppearing();
 
-        PlayerId = await appInstance.LocalStorageDefault.GetString(ILocalStorage.StringSetting.PartitionKey);
-        if (PlayerId == "")
-            PlayerId = RandomStringGenerator.Instance.GetPlayerId();
+        string partitionKey = await appInstance.LocalStorageDefault.GetString(ILocalStorage.StringSetting.PartitionKey);
+        if (partitionKey == "")
+            partitionKey = RandomStringGenerator.Instance.GetPlayerId();
 
-        storageFunctions = appInstance.GetStorageFunctions(PlayerId);
-        CopySelectedVisible = await storageFunctions.HasWritePermissions(appInstance.AppId);
+        storageFunctions = appInstance.GetStorageFunctions(partitionKey);
+        PlayerId = partitionKey;
+        try
+        {
+            CopySelectedVisible = await storageFunctions.HasWritePermissions(appInstance.AppId);
+        }
+        catch (Exception exc)
+        {
+            Crashes.TrackError(exc);
+            logger.LogError(exc, "Error calling Api HasWritePermissions");
+            await DisplayAlert(UIHelper.GetTranslation("TP_Error"), UIHelper.GetTranslation("TP_ConnectionErrorMessage"), UIHelper.GetTranslation("TP_Ok"));
+        }
     }
 
     private void ChangeExpanded()

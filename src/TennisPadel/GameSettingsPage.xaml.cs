@@ -31,7 +31,7 @@ public partial class GameSettingsPage : ContentPage
     public string PlayerOnLeft { get => viewModel.PlayerOnLeft; set => viewModel.PlayerOnLeft= value; }
     public ObservableCollection<string> Players { get => viewModel.Players; }
 
-    public string SideChangeRule { get => viewModel.SideChangeRule; set => viewModel.SideChangeRule = value; }
+    public string SideChangeRule { get => viewModel.SideChangeRule; set { viewModel.SideChangeRule = value; ChangeSettingsCommand.ChangeCanExecute(); } }
     public ObservableCollection<string> SideChangeSelections { get => viewModel.SideChangeSelections; }
 
     public bool VibrateInUseVisible { get => viewModel.VibrateInUseVisible; }
@@ -120,7 +120,8 @@ public partial class GameSettingsPage : ContentPage
     {
         if (WinDirectlyOn50 == rules.WinDirectlyOn50 &&
             Sets == rules.Sets &&
-            TieBreak == rules.TieBreakInUse)
+            TieBreak == rules.TieBreakInUse &&
+            viewModel.SideChangeMappings.GetValueOrDefault(SideChangeRule) == rules.SideChangeRule)
         {
             return true;
         }

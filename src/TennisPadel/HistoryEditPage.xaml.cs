@@ -86,6 +86,7 @@ public partial class HistoryEditPage : ContentPage
                     Crashes.TrackError(ex);
                     logger.LogError(ex, "Error deleting match {matchId}", matchModel.MatchTable.MatchId);
                     await DisplayAlert(UIHelper.GetTranslation("TP_Error"), UIHelper.GetTranslation("TP_DeleteGameFailedErrorMessage"), UIHelper.GetTranslation("TP_Ok"));
+                    continue;
                 }
                 Matches.Remove(Matches.Where(m => m.MatchTable.MatchId == matchModel.MatchTable.MatchId).Single());
             }
@@ -100,8 +101,17 @@ public partial class HistoryEditPage : ContentPage
         var storagePartitionKey = await appInstance.LocalStorageDefault.GetString(TennisPadelBL.ILocalStorage.StringSetting.PartitionKey);
         storageFunctions = appInstance.GetStorageFunctions(storagePartitionKey);
 
-        await GetHistory();
-        DeleteSelectedVisible = await storageFunctions.HasWritePermissions(appInstance.AppId);
+        try
+        {
+            await GetHistory();
+            DeleteSelectedVisible = await storageFunctions.HasWritePermissions(appInstance.AppId);
+        }
+        catch (Exception ex)
+        {
+            Crashes.TrackError(ex);
+            logger.LogError(ex, "Error retrieving matches");
+            await DisplayAlert(UIHelper.GetTranslation("TP_Error"), UIHelper.GetTranslation("TP_ConnectionErrorMessage"), UIHelper.GetTranslation("TP_Ok"));
+        }
     }
     void ChangeExpanded()
     {
@@ -123,14 +133,20 @@ public partial class HistoryEditPage : ContentPage
         Busy = true;
         Matches.Clear();
 
-        var matches = await storageFunctions.RetrieveMatches(0, int.MaxValue);
-        var matchModels = MatchModel.ConvertAndSort(matches, GetTranslations, utcTime => utcTime.ToLocalTime(), System.Threading.Thread.CurrentThread.CurrentUICulture);
-        foreach (var m in matchModels)
+        try
         {
-            m.ChangeExpanded = ChangeExpanded;
-            Matches.Add(m);
+            var matches = await storageFunctions.RetrieveMatches(0, int.MaxValue);
+            var matchModels = MatchModel.ConvertAndSort(matches, GetTranslations, utcTime => utcTime.ToLocalTime(), System.Threading.Thread.CurrentThread.CurrentUICulture);
+            foreach (var m in matchModels)
+            {
+                m.ChangeExpanded = ChangeExpanded;
+                Matches.Add(m);
+            }
+            OnPropertyChanged(nameof(Matches));
         }
-        OnPropertyChanged(nameof(Matches));
-        Busy = false;
+        finally
+        {
+            Busy = false;
+        }
     }
 }

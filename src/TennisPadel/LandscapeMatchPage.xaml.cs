@@ -182,7 +182,8 @@ namespace TennisPadel
             InfoZoom = await appInstance.LocalStorageDefault.GetDouble(ILocalStorage.DoubleSetting.InfoZoom);
             string playerOnLeft = await appInstance.LocalStorageDefault.GetString(ILocalStorage.StringSetting.PlayerOnLeft);
             viewModel.ShowScreen(playerOnLeft);
-            DeviceDisplay.Current.KeepScreenOn = true;
+            if (await appInstance.LocalStorageDefault.GetBoolean(ILocalStorage.BooleanSetting.KeepScreenOn))
+                DeviceDisplay.Current.KeepScreenOn = true;
         }
     }
 }

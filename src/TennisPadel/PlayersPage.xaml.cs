@@ -67,7 +67,16 @@ public partial class PlayersPage : ContentPage
         base.OnAppearing();
         appInstance = await AppInstance.GetInstance();
         appInstance.LoggerFactoryDefault = loggerFactory;
-        await appInstance.SignalRHelperDefault.GetOrInitConnectionClient();
+        try
+        {
+            await appInstance.SignalRHelperDefault.GetOrInitConnectionClient();
+        }
+        catch (Exception ex)
+        {
+            Crashes.TrackError(ex);
+            loggerFactory.CreateLogger<PlayersPage>().LogError(ex, "Error connecting");
+            await DisplayAlert(UIHelper.GetTranslation("TP_Error"), UIHelper.GetTranslation("TP_ConnectionErrorMessage"), UIHelper.GetTranslation("TP_Ok"));
+        }
         viewModel = new PlayersPageViewModel(appInstance, RelayPropertyChanged, false, NavigateToMain, DisplayAlertSafe);
         await viewModel.ShowScreen();
         await UIHelper.ShowFirstTimeHelp(appInstance, ILocalStorage.BooleanSetting.PlayersPageFirstTime, DisplayAlert);
@@ -94,7 +103,12 @@ public partial class PlayersPage : ContentPage
                     Crashes.TrackError(ex);
                     loggerFactory.CreateLogger<PlayersPage>().LogError(ex, "Error ending game");
                     await DisplayAlert(UIHelper.GetTranslation("TP_Error"), UIHelper.GetTranslation("TP_ConnectionErrorMessage"), UIHelper.GetTranslation("TP_Ok"));
+                    return;
                 }
+            }
+            else
+            {
+                return;
             }
         }
         await viewModel.StartNewGame();

@@ -210,7 +210,7 @@ namespace TennisPadelBL
             {
                 player2 = 1;
             }
-            else if (server == PlayerNames[Players.Player2].Name1)
+            else if (server == PlayerNames[Players.Player1].Name2)
             {
                 player1 = 1;
             }
@@ -277,6 +277,7 @@ namespace TennisPadelBL
                 History.Add(history);
 
                 PlayerScores = Converters.GetScores(score.PointsGamesSetsP1P2AfterPoint);
+                PlayerServerIds = GetPlayerServerIds(score.ServerAfterPoint);
             }
 
             TieBreak = lastScore.TieBreakAfterPoint;
@@ -474,7 +475,7 @@ namespace TennisPadelBL
 
             AddPoint(player);
             if ((!TieBreak && PlayerScores[player].Points >= 50 && (WinDirectlyOn50 || PlayerScores[player.Other()].Points <= PlayerScores[player].Points - 20)) ||
-                (TieBreak && PlayerScores[player].Points >= 6 && PlayerScores[player.Other()].Points <= PlayerScores[player].Points - 2))
+                (TieBreak && PlayerScores[player].Points >= 7 && PlayerScores[player.Other()].Points <= PlayerScores[player].Points - 2))
             {
                 AddGame(player);
             }

@@ -149,7 +149,7 @@ namespace TennisPadel_ClientServerShared
                 + "0123456789abcdefhijkmnoprstuvwxyz";
             conversionToValidLetters = new Dictionary<char, char>
             {
-                { 'I', '1' }, { 'O', '0' }, { 'S', '5' }, { 'G', '6' }, { 'B', '8' }, { 'l', '1' },  { 'g', 'q' }
+                { 'I', '1' }, { 'O', '0' }, { 'S', '5' }, { 'G', '6' }, { 'B', '8' }, { 'l', '1' },  { 'g', '9' }
             };
             validLettersForId = "ABCDEFGHIJKLMNOPQRSTUVWXYZ"
                 + "0123456789abcdefghijklmnopqrstuvwxyz";

@@ -77,13 +77,12 @@ public class AppJobTests
         string first = Stored(phone)["LatestMatchId"];
         Assert.Equal("Anna", (await Server(phone).RetrieveMatch(first, true)).Player1_1);
         phone.Tap("AddPointsPlayer1Command");
-        phone.Do("open PlayersPage", "tap AddPlayer1Command Anna", "tap AddPlayer2Command Bo", "answer no", "tap StartNewGameCommand");
-        phone.WaitFor("PAGE: MainPage");
-        string second = Stored(phone)["LatestMatchId"];
-        phone.Do("open PlayersPage", "tap AddPlayer1Command Anna", "tap AddPlayer2Command Bo", "tap StartNewGameCommand");
+        Assert.DoesNotContain("PAGE: MainPage", phone.Do("open PlayersPage", "tap AddPlayer1Command Anna", "tap AddPlayer2Command Bo",
+            "answer no", "tap StartNewGameCommand", "wait 1"));
+        Assert.Equal(first, Stored(phone)["LatestMatchId"]);
+        phone.Do("tap StartNewGameCommand");
         phone.WaitFor("ALERT: Varmistus", "PAGE: MainPage");
-        Assert.Null((await Server(phone).RetrieveMatch(first, true)).EndTime);
-        Assert.Null(await Server(phone).RetrieveMatch(second, false));
+        Assert.NotNull((await Server(phone).RetrieveMatch(first, true)).EndTime);
         Assert.Equal(2, (await Server(phone).RetrieveMatches()).Count);
 
         await Server(phone).UpsertPair(Stored(phone)["PartitionKey"], "Kello", Ids.GetAppId());
@@ -258,7 +257,8 @@ public class AppJobTests
         string otherPlayer = Ids.GetPlayerId(), otherMatch = Ids.GetMatchId();
         var other = new StorageFunctions(LocalStorage.API_URL, otherPlayer, Ids.GetAppId(), NullLoggerFactory.Instance);
         await other.CreateMatch(otherMatch, "Padel", new() { { Players.Player1, new Team("Eve") }, { Players.Player2, new Team("Fay") } }, false, true, true, null);
-        phone.Do("open CopyMatches");
+        phone.Do("open CopyMatches", "wait 1");
+        Assert.Contains("Anna vastaan Bo", phone.Show()["Matches[0]"]);
         Assert.Contains("OpenInBrowserCommand (disabled)", phone.Do("set PlayerId P123", "show"));
         phone.Do("set PlayerId " + otherPlayer, "wait 1");
         Assert.Contains("Eve vastaan Fay", phone.Show()["Matches[0]"]);

@@ -101,6 +101,7 @@ public class RulesTests
         Assert.True(Add(rules, Player2).SideChanged);
         Assert.Equal(!sides, rules.PlayersAreOnStartSides);
 
+        Assert.False(Add(rules, Player1).SetWon);
         var flags = Add(rules, Player1);
         Assert.True(flags.SetWon);
         Assert.False(rules.TieBreak);
@@ -180,6 +181,13 @@ public class RulesTests
         var notStarted = new RecordingStorage();
         RecordingStorage.NewGame("Anna", "Bo", storage: notStarted);
         Assert.True(Rules.InitWithMatchId("M1", notStarted, NullLoggerFactory.Instance).Result.PlayersAreOnStartSides);
+
+        var oneGame = new RecordingStorage();
+        Add(RecordingStorage.NewGame("Anna+Bea", "Cid+Dan", storage: oneGame), Player1, 4);
+        var reloaded = Rules.InitWithMatchId("M1", oneGame, NullLoggerFactory.Instance).Result;
+        Assert.Equal("Cid", reloaded.ServerName);
+        Add(reloaded, Player1, 4);
+        Assert.Equal("Bea", reloaded.ServerName);
     }
 
     [Fact]

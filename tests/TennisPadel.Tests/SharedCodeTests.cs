@@ -68,7 +68,7 @@ public class SharedCodeTests
     public void CompareCodeAcceptsLookAlikesButNotOtherCase()
     {
         Assert.True(Ids.CompareCode("5O1I", "5011"));
-        Assert.True(Ids.CompareCode("Bgl", "8q1"));
+        Assert.True(Ids.CompareCode("Bgl", "891"));
         Assert.False(Ids.CompareCode("abcd", "ABCD"));
         Assert.False(Ids.CompareCode("abc", "abcd"));
     }

@@ -82,7 +82,9 @@ public class TwoPhoneJobTests
         using var master = new PhoneProcess();
         using var joiner = new PhoneProcess();
         PlayTogether(master, joiner);
-        joiner.Do("open GameSettingsPage", "set WinDirectlyOn50 true", "set SideChangeRule Ei puolenvaihtoja", "tap ChangeSettingsCommand");
+        joiner.Do("open GameSettingsPage", "set SideChangeRule Ei puolenvaihtoja", "tap ChangeSettingsCommand");
+        joiner.WaitFor("PAGE: MainPage");
+        joiner.Do("open GameSettingsPage", "set WinDirectlyOn50 true", "tap ChangeSettingsCommand");
         joiner.WaitFor("PAGE: MainPage");
         var match = await AppJobTests.Server(master).RetrieveMatch(Stored(master)["LatestMatchId"], true);
         Assert.Equal((true, "NoSideChange"), (match.WinDirectlyOn50, match.SideChangeRule));

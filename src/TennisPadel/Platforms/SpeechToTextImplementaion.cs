@@ -55,22 +55,30 @@ public class SpeechToTextImplementaion : ISpeechToText
             taskResult.TrySetCanceled();
         });
 
-        return await taskResult.Task;
+        try
+        {
+            return await taskResult.Task;
+        }
+        finally
+        {
+            StopRecording();
+        }
     }
 
     private void StopRecording()
     {
         speechRecognizer?.StopListening();
         speechRecognizer?.Destroy();
+        speechRecognizer = null;
     }
 
     private static Intent CreateSpeechIntent(CultureInfo culture)
     {
         var intent = new Intent(RecognizerIntent.ActionRecognizeSpeech);
-        intent.PutExtra(RecognizerIntent.ExtraLanguagePreference, Locale.Default); // Applicaton default
+        intent.PutExtra(RecognizerIntent.ExtraLanguagePreference, Locale.Default.ToLanguageTag()); // Applicaton default
         // A culture name such as "fi-FI" becomes the matching BCP 47 locale.
         var locale = Locale.ForLanguageTag(culture.Name);
-        intent.PutExtra(RecognizerIntent.ExtraLanguage, locale); // Language used by user when performing speech recognition
+        intent.PutExtra(RecognizerIntent.ExtraLanguage, locale.ToLanguageTag()); // Language used by user when performing speech recognition
         intent.PutExtra(RecognizerIntent.ExtraLanguageModel, RecognizerIntent.LanguageModelFreeForm); // "free_form" is a language model modelled after free-form speech, such as dictation.
         intent.PutExtra(RecognizerIntent.ExtraCallingPackage, Android.App.Application.Context.PackageName);
         intent.PutExtra(RecognizerIntent.ExtraPartialResults, false); // If true, the recognizer will return partial results, either partial/final results are returned via SpeechRecognizerListener

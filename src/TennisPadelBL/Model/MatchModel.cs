@@ -30,6 +30,12 @@ public class MatchModel
         {
             int countPlayer = 0;
 
+            if (!string.IsNullOrWhiteSpace(matchTable?.Player1_1))
+            { countPlayer++; }
+
+            if (!string.IsNullOrWhiteSpace(matchTable?.Player2_1))
+            { countPlayer++; }
+
             if (!string.IsNullOrWhiteSpace(matchTable?.Player1_2))
             { countPlayer++; }
 

@@ -37,7 +37,15 @@ namespace TennisPadelBL.SignalR
         public static async Task<MatchClient> Start(string signalRUrl, string matchId, ILoggerFactory loggerFactory)
         {
             var signalRClient = new MatchClient(signalRUrl, matchId, loggerFactory.CreateLogger<MatchClient>());
-            await signalRClient.StartInternal();
+            try
+            {
+                await signalRClient.StartInternal();
+            }
+            catch
+            {
+                signalRClient.Dispose();
+                throw;
+            }
             return signalRClient;
         }
         public void Close()
@@ -201,7 +209,7 @@ namespace TennisPadelBL.SignalR
         private bool PingIsAlive(TimeSpan waitTime, bool acceptSelf)
         {
             bool result = false;
-            AutoResetEvent waitHandle = new AutoResetEvent(false);
+            using AutoResetEvent waitHandle = new AutoResetEvent(false);
             OnPong = (pongSenderUserId) =>
             {
                 if (acceptSelf || UserId != pongSenderUserId)
@@ -212,6 +220,7 @@ namespace TennisPadelBL.SignalR
                 }
             };
             waitHandle.WaitOne(waitTime);
+            OnPong = null;
             return result;
         }
 
@@ -221,6 +230,7 @@ namespace TennisPadelBL.SignalR
             this.OnAddPoint = null;
             this.OnPong = null;
             this.OnSettingsChanged = null;
+            _ = connection.DisposeAsync();
             GC.SuppressFinalize(this);
         }
     }

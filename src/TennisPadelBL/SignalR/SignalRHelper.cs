@@ -186,9 +186,12 @@ namespace TennisPadelBL.SignalR
         /// </summary>
         public async Task EndMatch(bool notifyOthers)
         {
-            if (notifyOthers && matchClient != null)
+            if (matchClient != null)
             {
-                await matchClient.SettingsChanged();
+                if (notifyOthers)
+                {
+                    await matchClient.SettingsChanged();
+                }
                 matchClient.Close();
                 matchClient.Dispose();
             }

@@ -154,7 +154,7 @@ namespace TennisPadelBL.ViewModelBase
                 var resultConnect = await AppInstanceDefault.SignalRHelperDefault.SignalRReJoinGame(matchId, 3);
                 if (!resultConnect) {
                     StatusText = "Yhteys epäonnistui, peliä jatketaan ilman yhteyttä";
-                    Thread.Sleep(2000);
+                    await Task.Delay(2000);
                 }
                 return true;
             }

@@ -196,7 +196,7 @@ namespace TennisPadelBL.ViewModelBase
             Rules.Flags? flags = null;
 
             var rules = AppInstanceDefault.Rules;
-            StatusText = "Lisätään piste pelaajalle " + rules.PlayerNames[player].GetNameString(" ") + ".";
+            StatusText = "Lisätään piste pelaajalle " + rules.PlayerNames[uIOrganizer.Get(player)].GetNameString(" ") + ".";
             var convertedPlayer = uIOrganizer.Get(player);
 
             try

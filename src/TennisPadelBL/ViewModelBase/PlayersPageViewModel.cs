@@ -316,24 +316,39 @@ namespace TennisPadelBL.ViewModelBase
 
             if (AppInstanceDefault.SignalRHelperDefault != null)
             {
-
-                bool reJoinSucceeded = false;
-                if (signalRActive)
+                try
                 {
-                    reJoinSucceeded = await AppInstanceDefault.SignalRHelperDefault.SignalRReJoinGame(
-                       matchId: latestMatchId,
-                       seconds: 3);
-                }
-
-                if (!reJoinSucceeded)
-                {
-                    // Maybe we could rejoin, maybe we couldnt. So use this way to get pairs.
-                    var pairs = await AppInstanceDefault.Rules.StorageFunctions.RetrievePairs();
-                    if (pairs != null && pairs.Count > 0)
+                    bool reJoinSucceeded = false;
+                    if (signalRActive)
                     {
-                        WaitingForPairs = true;
-                        await AppInstanceDefault.SignalRHelperDefault.StartPairs(pairs, latestMatchId, latestPlayerId);
+                        reJoinSucceeded = await AppInstanceDefault.SignalRHelperDefault.SignalRReJoinGame(
+                           matchId: latestMatchId,
+                           seconds: 3);
                     }
+
+                    if (!reJoinSucceeded)
+                    {
+                        // Maybe we could rejoin, maybe we couldnt. So use this way to get pairs.
+                        var pairs = await AppInstanceDefault.Rules.StorageFunctions.RetrievePairs();
+                        if (pairs != null && pairs.Count > 0)
+                        {
+                            WaitingForPairs = true;
+                            await AppInstanceDefault.SignalRHelperDefault.StartPairs(pairs, latestMatchId, latestPlayerId);
+                        }
+                    }
+                }
+                catch (SignalRClientException signalRClientException)
+                {
+                    OnSignalRException(signalRClientException);
+                    Busy = false;
+                    return;
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogError(ex, "Error rejoining match {matchId}", latestMatchId);
+                    DisplayAlert(GetTranslation("TP_Error"), GetTranslation("TP_StartGameFailedErrorMessage"), GetTranslation("TP_Ok"));
+                    Busy = false;
+                    return;
                 }
             }
 

@@ -144,7 +144,7 @@ namespace TennisPadelBL.ViewModelBase
         }
 
         private Dictionary<string, string> PlayerMappings;
-        private Dictionary<string, string> SideChangeMappings;
+        public Dictionary<string, string> SideChangeMappings { get; private set; }
         private async Task InitPlayerOnLeft(string onLeft, bool wearOs)
         {
             const string screenLeft = " ruudulla vasemmalla";
@@ -200,8 +200,8 @@ namespace TennisPadelBL.ViewModelBase
 
             if (playerOnLeft == "")
             {
-                PlayerMappings.Add(onLeft + " ruudulla vasemmalla", onLeft);
-                playerOnLeft = onLeft;
+                playerOnLeft = wearOs ? onLeft : onLeft + screenLeft;
+                PlayerMappings.Add(playerOnLeft, onLeft);
             }
 
             Players = new(PlayerMappings.Keys);

@@ -75,26 +75,32 @@ namespace TennisPadelBL.ViewModelBase
 
         public void NotifyNow()
         {
-            if (changedFields.Count > 0)
+            lock (changedFields)
             {
-                var list = new string[changedFields.Count];
-                int i = 0;
-                foreach (var item in changedFields)
+                if (changedFields.Count > 0)
                 {
-                    list[i] = item;
-                    i++;
-                }
-                onPropertyChanged(list);
+                    var list = new string[changedFields.Count];
+                    int i = 0;
+                    foreach (var item in changedFields)
+                    {
+                        list[i] = item;
+                        i++;
+                    }
+                    onPropertyChanged(list);
 
+                }
+                changedFields.Clear();
             }
-            changedFields.Clear();
         }
 
         protected void OnPropertyChanged(string property)
         {
             if (delayedNotify)
             {
-                changedFields.Add(property);
+                lock (changedFields)
+                {
+                    changedFields.Add(property);
+                }
             }
             else
             {

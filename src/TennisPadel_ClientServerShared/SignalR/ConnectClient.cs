@@ -196,14 +196,15 @@ namespace TennisPadel_ClientServerShared.SignalR
         }
 
         /// <summary>
-        /// This clears the delegates so no more messages are forwarded, but it does not stop the
-        /// connection; that is Close's job.
+        /// This clears the delegates so no more messages are forwarded, and stops and disposes the
+        /// connection without waiting for it.
         /// </summary>
         public void Dispose()
         {
             OnCodeReceived = null;
             OnMatchInfoReceived = null;
             OnNotifyStartedReceived = null;
+            _ = connection?.DisposeAsync();
             GC.SuppressFinalize(this);
         }
     }
