@@ -229,7 +229,7 @@ public class AppJobTests
         StartGame(phone, "Cid", "Dan");
         phone.Do("open HistoryEditPage", "wait 1");
         var shown = phone.Show();
-        Assert.Contains("Players=Cid vastaan Dan", shown["Matches[0]"]);
+        Assert.Contains("Players=Cid vastaan Dan, Expanded=False, Sets=Kyllä, Tiebreak=Kyllä, WinDirectlyOn50=Ei", shown["Matches[0]"]);
         Assert.Equal("True", shown["DeleteSelectedVisible"]);
         phone.Do("set Matches[0].Expanded true", "set Matches[1].Expanded true", "answer no", "tap DeleteSelectedCommand");
         Assert.True(phone.Show().ContainsKey("Matches[1]"));

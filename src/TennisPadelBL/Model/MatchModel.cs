@@ -83,7 +83,7 @@ public class MatchModel
                 return "";
             }
 
-            return GetTranslation(matchTable.Sets ? "TPMatchModel.Yes" : "TPMatchModel.No");
+            return GetTranslation(matchTable.Sets ? "TP_Yes" : "TP_No");
         }
     }
 
@@ -96,7 +96,7 @@ public class MatchModel
                 return "";
             }
 
-            return GetTranslation(matchTable.TieBreak ? "TPMatchModel.Yes" : "TPMatchModel.No");
+            return GetTranslation(matchTable.TieBreak ? "TP_Yes" : "TP_No");
         }
     }
 
@@ -109,7 +109,7 @@ public class MatchModel
                 return "";
             }
 
-            return GetTranslation(matchTable.WinDirectlyOn50 ? "TPMatchModel.Yes" : "TPMatchModel.No");
+            return GetTranslation(matchTable.WinDirectlyOn50 ? "TP_Yes" : "TP_No");
         }
     }
 
