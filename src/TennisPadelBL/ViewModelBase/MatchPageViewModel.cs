@@ -196,8 +196,8 @@ namespace TennisPadelBL.ViewModelBase
             Rules.Flags? flags = null;
 
             var rules = AppInstanceDefault.Rules;
-            StatusText = "Lisätään piste pelaajalle " + rules.PlayerNames[uIOrganizer.Get(player)].GetNameString(" ") + ".";
             var convertedPlayer = uIOrganizer.Get(player);
+            StatusText = "Lisätään piste pelaajalle " + rules.PlayerNames[convertedPlayer].GetNameString(" ") + ".";
 
             try
             {
