@@ -227,8 +227,8 @@ public class AppJobTests
         StartGame(phone, "Anna", "Bo");
         phone.Tap("AddPointsPlayer1Command");
         StartGame(phone, "Cid", "Dan");
-        phone.Do("open HistoryEditPage", "wait 1");
-        var shown = phone.Show();
+        phone.Do("open HistoryEditPage");
+        var shown = phone.ShowUntil("DeleteSelectedVisible", "True");
         Assert.Contains("Players=Cid vastaan Dan, Expanded=False, Sets=Kyllä, Tiebreak=Kyllä, WinDirectlyOn50=Ei", shown["Matches[0]"]);
         Assert.Equal("True", shown["DeleteSelectedVisible"]);
         phone.Do("set Matches[0].Expanded true", "set Matches[1].Expanded true", "answer no", "tap DeleteSelectedCommand");
@@ -243,8 +243,8 @@ public class AppJobTests
         File.WriteAllText(phone.StorageFile, JsonSerializer.Serialize(new Dictionary<string, string>(Stored(phone)) { ["PartitionKey"] = otherPlayer }));
         phone.Dispose();
         using var stranger = new PhoneProcess(phone.StorageFile);
-        stranger.Do("open HistoryEditPage", "wait 1");
-        Assert.Equal("False", stranger.Show()["DeleteSelectedVisible"]);
+        stranger.Do("open HistoryEditPage");
+        Assert.Equal("False", stranger.ShowUntil("Matches[0]", "Eve vastaan Fay")["DeleteSelectedVisible"]);
         Assert.Contains("ALERT: Virhe: Virhe poistossa", stranger.Do("set Matches[0].Expanded true", "tap DeleteSelectedCommand"));
         Assert.Single(await other.RetrieveMatches());
     }
@@ -257,11 +257,11 @@ public class AppJobTests
         string otherPlayer = Ids.GetPlayerId(), otherMatch = Ids.GetMatchId();
         var other = new StorageFunctions(LocalStorage.API_URL, otherPlayer, Ids.GetAppId(), NullLoggerFactory.Instance);
         await other.CreateMatch(otherMatch, "Padel", new() { { Players.Player1, new Team("Eve") }, { Players.Player2, new Team("Fay") } }, false, true, true, null);
-        phone.Do("open CopyMatches", "wait 1");
-        Assert.Contains("Anna vastaan Bo", phone.Show()["Matches[0]"]);
+        phone.Do("open CopyMatches");
+        Assert.Contains("Anna vastaan Bo", phone.ShowUntil("Matches[0]", "Anna vastaan Bo")["Matches[0]"]);
         Assert.Contains("OpenInBrowserCommand (disabled)", phone.Do("set PlayerId P123", "show"));
-        phone.Do("set PlayerId " + otherPlayer, "wait 1");
-        Assert.Contains("Eve vastaan Fay", phone.Show()["Matches[0]"]);
+        phone.Do("set PlayerId " + otherPlayer);
+        Assert.Contains("Eve vastaan Fay", phone.ShowUntil("Matches[0]", "Eve vastaan Fay")["Matches[0]"]);
         phone.Do("set Matches[0].Expanded true", "tap CopySelectedCommand");
         phone.WaitFor("ALERT: Kopiointi: Kopiointi onnistui, 1 ottelua kopioitu");
         Assert.Single(await Server(phone).RetrieveMatches(), m => m.MatchType == "Padel" && m.Player1_1 == "Eve");

@@ -81,11 +81,12 @@ public sealed class PhoneProcess : IDisposable
             .GroupBy(m => m.Groups[1].Value).ToDictionary(g => g.Key, g => g.Last().Groups[2].Value.TrimEnd('\r'));
     }
 
-    /// <summary>Shows the page again until the field shows the value, for at most ten seconds.</summary>
+    /// <summary>Shows the page again until the field's value contains the text (or, for null, the field is gone), for at most ten seconds.</summary>
     public Dictionary<string, string> ShowUntil(string field, string value)
     {
+        bool Done(Dictionary<string, string> shown) => value == null ? !shown.ContainsKey(field) : shown.GetValueOrDefault(field, "").Contains(value);
         var shown = Show();
-        for (var until = DateTime.Now.AddSeconds(10); shown.GetValueOrDefault(field) != value && DateTime.Now < until;)
+        for (var until = DateTime.Now.AddSeconds(10); !Done(shown) && DateTime.Now < until;)
         {
             shown = Show();
         }

@@ -103,10 +103,10 @@ public class TwoPhoneJobTests
         using var joiner = new PhoneProcess();
         Pair(master, joiner, "Kello");
         Assert.Contains("Name=Kello", master.Show()["PairedPlayers[0]"]);
-        master.Do("set PairedPlayers[0].Selected true", "tap ActivateRenameForSelectedCommand", "set RenamePairName Ranne", "tap RenamePairCommand", "wait 1");
-        Assert.Contains("Name=Ranne", master.Show()["PairedPlayers[0]"]);
-        joiner.Do("open PairManagementPage", "wait 1");
-        Assert.Contains($"Name=Ranne, PlayerId={Stored(master)["PartitionKey"]}, AppId={Stored(master)["AppId"]}", joiner.Show()["PairedPlayers[0]"]);
+        master.Do("set PairedPlayers[0].Selected true", "tap ActivateRenameForSelectedCommand", "set RenamePairName Ranne", "tap RenamePairCommand");
+        Assert.Contains("Name=Ranne", master.ShowUntil("PairedPlayers[0]", "Name=Ranne")["PairedPlayers[0]"]);
+        joiner.Do("open PairManagementPage");
+        Assert.Contains($"Name=Ranne, PlayerId={Stored(master)["PartitionKey"]}, AppId={Stored(master)["AppId"]}", joiner.ShowUntil("PairedPlayers[0]", "Name=Ranne")["PairedPlayers[0]"]);
         Assert.Contains("BROWSER: https://play.google.com/store/apps/details?id=com.ixlavia.tennispadel", joiner.Do("tap InstallWearOsCommand"));
         joiner.Do("set PairedPlayers[0].Selected true", "tap DeleteSelectedCommand");
         Assert.False(joiner.ShowUntil("PairedPlayers[0]", null).ContainsKey("PairedPlayers[0]"));
@@ -157,8 +157,8 @@ public class TwoPhoneJobTests
         joiner.Do("set AppId " + Stored(master)["AppId"], "tap ChangePartitionKeyCommand");
         joiner.WaitFor("ALERT: Info: Pelaajatunnus on vaihdettu");
         Assert.Equal(playerId, Stored(joiner)["PartitionKey"]);
-        joiner.Do("open HistoryEditPage", "wait 1");
-        var history = joiner.Show();
+        joiner.Do("open HistoryEditPage");
+        var history = joiner.ShowUntil("DeleteSelectedVisible", "True");
         Assert.Contains("Anna vastaan Bo", history["Matches[0]"]);
         Assert.Equal("True", history["DeleteSelectedVisible"]);
     }
