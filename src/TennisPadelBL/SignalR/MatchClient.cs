@@ -119,7 +119,7 @@ namespace TennisPadelBL.SignalR
 
             try
             {
-                logger.LogInformation("Start SignalR {UaweId} {Endpoint}", UserId, Endpoint);
+                logger.LogInformation("Start SignalR {UserId} {Endpoint}", UserId, Endpoint);
                 await connection.StartAsync();
                 await connection.InvokeAsync("JoinMatch", MatchId);
             }

@@ -142,7 +142,7 @@ namespace TennisPadel_ClientServerShared.SignalR
 
             try
             {
-                Logger?.LogInformation("Start SignalR {UaweId} {Endpoint}", UserId, Endpoint);
+                Logger?.LogInformation("Start SignalR {UserId} {Endpoint}", UserId, Endpoint);
                 await connection.StartAsync();
                 // Listening becomes true only after StartAsync succeeds. A caller can set it to
                 // false to have incoming messages logged but not forwarded.
