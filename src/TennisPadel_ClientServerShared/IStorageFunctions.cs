@@ -19,7 +19,7 @@ public interface IStorageFunctions
     Task<List<Score>> RetrieveMatchScores(string matchId); 
     Task<List<RetrieveMatch>> RetrieveMatches(int skip = 0, int take = int.MaxValue);
     Task<List<RetrievePairs>> RetrievePairs();
-    Task<bool> UpdateMatchSettings(string matchId, bool winDirectoryOn50, bool sets, bool tieBreak, string sideChangeRule);
+    Task<bool> UpdateMatchSettings(string matchId, bool winDirectlyOn50, bool sets, bool tieBreak, string sideChangeRule);
     Task<bool> UpsertPair(string pairPlayerId, string pairName, string otherAppId);
     Task<bool> UndoScore(string pointId); 
     Task<bool> WriteScore(WriteScore writeScore);

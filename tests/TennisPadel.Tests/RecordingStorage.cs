@@ -75,6 +75,6 @@ public class RecordingStorage : IStorageFunctions
     public Task<List<Score>> RetrieveAllScores(int skip = 0, int take = int.MaxValue) => throw new NotSupportedException();
     public Task<List<RetrieveMatch>> RetrieveMatches(int skip = 0, int take = int.MaxValue) => throw new NotSupportedException();
     public Task<List<RetrievePairs>> RetrievePairs() => throw new NotSupportedException();
-    public Task<bool> UpdateMatchSettings(string matchId, bool winDirectoryOn50, bool sets, bool tieBreak, string sideChangeRule) => throw new NotSupportedException();
+    public Task<bool> UpdateMatchSettings(string matchId, bool winDirectlyOn50, bool sets, bool tieBreak, string sideChangeRule) => throw new NotSupportedException();
     public Task<bool> UpsertPair(string pairPlayerId, string pairName, string otherAppId) => throw new NotSupportedException();
 }

@@ -149,7 +149,7 @@ namespace TennisPadelBL.Storage
             return await apiClient.RetrieveMatches(new SkipTakeRequest { Skip = skip, Take = take });
         }
 
-        public async Task<bool> UpdateMatchSettings(string matchId, bool winDirectoryOn50, bool sets, bool tieBreak,
+        public async Task<bool> UpdateMatchSettings(string matchId, bool winDirectlyOn50, bool sets, bool tieBreak,
             string sideChangeRule)
         {
             if (AppId == null)
@@ -160,7 +160,7 @@ namespace TennisPadelBL.Storage
             return await apiClient.UpdateMatchSettings(new UpdateMatch
             {
                 MatchId = matchId,
-                WinDirectlyOn50 = winDirectoryOn50,
+                WinDirectlyOn50 = winDirectlyOn50,
                 Sets = sets,
                 TieBreak = tieBreak,
                 SideChangeRule = sideChangeRule
