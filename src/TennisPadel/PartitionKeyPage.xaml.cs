@@ -42,7 +42,7 @@ public partial class PartitionKeyPage: ContentPage
 
     public Command OpenInBrowserCommand { get; set; }
 
-    private string QrText => $"{"Pelaajatunnus"}: {PlayerId}{Environment.NewLine}{"Ohjelmatunnus"}: {appInstance.AppId}";
+    private string QrText => $"{Constants.PELAAJATUNNUS}: {PlayerId}{Environment.NewLine}{Constants.OHJELMATUNNUS}: {appInstance.AppId}";
 
     public PartitionKeyPage()
         {

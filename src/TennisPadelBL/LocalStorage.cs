@@ -1,6 +1,7 @@
 using System;
 using System.Text.Json;
 using System.Threading.Tasks;
+using TennisPadel_ClientServerShared;
 
 namespace TennisPadelBL
 {
@@ -117,9 +118,9 @@ namespace TennisPadelBL
 
         public async Task<string> GetString(ILocalStorage.StringSetting setting) { switch (setting)
             {
-                case ILocalStorage.StringSetting.PlayerOnLeft: return await GetStringPrivate(setting, "<Player1>");
+                case ILocalStorage.StringSetting.PlayerOnLeft: return await GetStringPrivate(setting, Constants.PLAYER1);
                 case ILocalStorage.StringSetting.PartitionKey: return await GetStringPrivate(setting, "");
-                case ILocalStorage.StringSetting.TennisOrPadel: return await GetStringPrivate(setting, "Tennis");
+                case ILocalStorage.StringSetting.TennisOrPadel: return await GetStringPrivate(setting, Constants.TENNIS);
                 case ILocalStorage.StringSetting.AppId: return await GetStringPrivate(setting, "");
                 case ILocalStorage.StringSetting.LatestMatchId: return await GetStringPrivate(setting, "");
                 case ILocalStorage.StringSetting.LatestPartitionId: return await GetStringPrivate(setting, "");

@@ -360,7 +360,7 @@ namespace TennisPadelBL
             {
                 PlayerScores[player].Points += 1;
                 if ((PlayerScores[Players.Player1].Points + PlayerScores[Players.Player2].Points) % 6 == 0
-                    && SideChangeRule != "NoSideChange")
+                    && SideChangeRule != Constants.NO_SIDECHANGE)
                 {
                     addPointGameSetVars.ChangeSides = true;
                 }
@@ -380,7 +380,7 @@ namespace TennisPadelBL
         {
             var gameSum = PlayerScores[Players.Player1].Games + PlayerScores[Players.Player2].Games;
 
-            if (SideChangeRule != "NoSideChange")
+            if (SideChangeRule != Constants.NO_SIDECHANGE)
             {
                 if (int.TryParse(SideChangeRule, out var rule))
                 {
@@ -415,7 +415,7 @@ namespace TennisPadelBL
             PlayerScores[Players.Player1].Games = 0;
             PlayerScores[Players.Player2].Games = 0;
             bool onlyOneSetPlayed = (PlayerScores[Players.Player1].Sets + PlayerScores[Players.Player2].Sets) % 2 == 0;
-            if (SideChangeRule != "NoSideChange")
+            if (SideChangeRule != Constants.NO_SIDECHANGE)
             {
                 addPointGameSetVars.ChangeSides = !onlyOneSetPlayed;
             }

@@ -33,10 +33,10 @@ namespace TennisPadelBL
         {
             switch (rule)
             {
-                case "<Server>":
+                case Constants.SERVER:
                     Reverse = server == Players.Player2;
                     break;
-                case "<Player1>":
+                case Constants.PLAYER1:
                     Reverse = false;
                     break;
                 default:

@@ -7,7 +7,7 @@ public static class Constants
     public const string PLAYER1 = "<Player1>";
     public const string TENNIS = "Tennis";
     public const string PADEL = "Padel";
-    public const string PELAAJATUNNS = "Pelaajatunnus";
+    public const string PELAAJATUNNUS = "Pelaajatunnus";
     public const string OHJELMATUNNUS = "Ohjelmatunnus";
 
     public static class API

@@ -3,6 +3,7 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using TennisPadelApi.Structures.Request;
 using TennisPadelApi.Structures.Response;
+using static TennisPadel_ClientServerShared.Constants.API;
 
 namespace TennisPadelBL.Storage
 {
@@ -19,11 +20,11 @@ namespace TennisPadelBL.Storage
         {
             if (baseAddress.EndsWith('/'))
             {
-                BaseUrl = baseAddress + "storage/";
+                BaseUrl = baseAddress + STORAGE_API;
             }
             else
             {
-                BaseUrl = baseAddress + "/storage/";
+                BaseUrl = baseAddress + "/" + STORAGE_API;
             }
             this.logger = logger;
             PartitionKey = partitionKey ?? throw new ArgumentNullException(nameof(partitionKey));
@@ -33,11 +34,11 @@ namespace TennisPadelBL.Storage
             };
 
             // Set HTTP headers
-            httpClient.DefaultRequestHeaders.Add("X-TennisPadel", "Synevan");
-            httpClient.DefaultRequestHeaders.Add("X-TennisPadelPartition", partitionKey);
+            httpClient.DefaultRequestHeaders.Add(TP_HEADER, "Synevan");
+            httpClient.DefaultRequestHeaders.Add(TP_PARTITION_KEY_HEADER, partitionKey);
             if (appId != null)
             {
-                httpClient.DefaultRequestHeaders.Add("X-TennisPadelAppId", appId);
+                httpClient.DefaultRequestHeaders.Add(TP_APP_ID_HEADER, appId);
                 this.appId = appId;
             }
         }

@@ -80,8 +80,8 @@ namespace TennisPadelBL.ViewModelBase
         }
         public List<string> MatchTypes = new List<string>()
         {
-            "Tennis",
-            "Padel"
+            Constants.TENNIS,
+            Constants.PADEL
         };
         public PlayersPageViewModel(IAppInstance appInstance, Action<string[]> onPropertyChanged, bool delayedNotify, Action navigateToMain, Action<string, string, string> displayAlert) :
             base(appInstance, onPropertyChanged, delayedNotify)

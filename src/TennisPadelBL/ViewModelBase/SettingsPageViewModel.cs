@@ -97,8 +97,8 @@ namespace TennisPadelBL.ViewModelBase
         }
         public List<string> MatchTypes = new List<string>()
         {
-            "Tennis",
-            "Padel"
+            Constants.TENNIS,
+            Constants.PADEL
         };
 
         private bool vibrateInUseVisible;
@@ -159,16 +159,16 @@ namespace TennisPadelBL.ViewModelBase
 
             PlayerMappings = new Dictionary<string, string>()
             {
-                { server1, "<Player1>" },
-                { server2, "<Server>" }
+                { server1, Constants.PLAYER1 },
+                { server2, Constants.SERVER }
             };
 
-            if (onLeft == "<Player1>")
+            if (onLeft == Constants.PLAYER1)
             {
                 playerOnLeft = server1;
             }
 
-            if (onLeft == "<Server>")
+            if (onLeft == Constants.SERVER)
             {
                 playerOnLeft = server2;
             }
@@ -216,7 +216,7 @@ namespace TennisPadelBL.ViewModelBase
             string normalSideChange = "Normaalit puolenvaihdot";
             SideChangeMappings = new Dictionary<string, string>()
             {
-                { noSideChange, "NoSideChange" },
+                { noSideChange, Constants.NO_SIDECHANGE },
                 { normalSideChange, "" }
             };
 
