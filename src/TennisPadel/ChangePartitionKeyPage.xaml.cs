@@ -28,7 +28,7 @@ public partial class ChangePartitionKeyPage : ContentPage
         set {
             if (originalPartitionKey != value) {
                 originalPartitionKey = value;
-                OnPropertyChanged("OriginalPartitionKey");
+                OnPropertyChanged(nameof(OriginalPartitionKey));
             }
         }
     }
@@ -37,7 +37,7 @@ public partial class ChangePartitionKeyPage : ContentPage
         set { 
             if (newPartitionKey != value) {
                 newPartitionKey = value;
-                OnPropertyChanged("NewPartitionKey");
+                OnPropertyChanged(nameof(NewPartitionKey));
                 ChangePartitionKeyCommand.ChangeCanExecute();
             }
         }
@@ -47,7 +47,7 @@ public partial class ChangePartitionKeyPage : ContentPage
         set {
             if (appId!= value) {
                 appId = value;
-                OnPropertyChanged("AppId");
+                OnPropertyChanged(nameof(AppId));
                 ChangePartitionKeyCommand.ChangeCanExecute();
             }
         }
@@ -57,7 +57,7 @@ public partial class ChangePartitionKeyPage : ContentPage
         set {
             if (cameraInUse != value) {
                 cameraInUse = value;
-                OnPropertyChanged("CameraInUse");
+                OnPropertyChanged(nameof(CameraInUse));
             }
         }
     }
@@ -68,7 +68,7 @@ public partial class ChangePartitionKeyPage : ContentPage
         set {
             if (busy != value) {
                 busy = value;
-                OnPropertyChanged("Busy");
+                OnPropertyChanged(nameof(Busy));
                 ChangePartitionKeyCommand.ChangeCanExecute();
             }
         }
@@ -143,8 +143,8 @@ public partial class ChangePartitionKeyPage : ContentPage
 
     protected override async void OnAppearing() {
         base.OnAppearing();
-        OnPropertyChanged("GameRunning");
-        OnPropertyChanged("GameNotRunning");
+        OnPropertyChanged(nameof(GameRunning));
+        OnPropertyChanged(nameof(GameNotRunning));
 
         OriginalPartitionKey = await appInstance.LocalStorageDefault.GetString(StringSetting.PartitionKey);
     }

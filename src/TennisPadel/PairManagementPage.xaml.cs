@@ -99,31 +99,31 @@ public partial class PairManagementPage : ContentPage
             {
                 // These three feed the combined visibility flags, so every dependent flag is
                 // raised again. Otherwise the panels would keep stale visibility.
-                if (propertyName == "ErrorMessage" || propertyName == "RenameActive" || propertyName == "AddActive")
+                if (propertyName == nameof(ErrorMessage) || propertyName == nameof(RenameActive) || propertyName == nameof(AddActive))
                 {
-                    OnPropertyChanged("ErrorVisible");
-                    OnPropertyChanged("ErrorMessage");
-                    OnPropertyChanged("ListAndCommandsVisible");
-                    OnPropertyChanged("RenameActive");
-                    OnPropertyChanged("AddActive");
+                    OnPropertyChanged(nameof(ErrorVisible));
+                    OnPropertyChanged(nameof(ErrorMessage));
+                    OnPropertyChanged(nameof(ListAndCommandsVisible));
+                    OnPropertyChanged(nameof(RenameActive));
+                    OnPropertyChanged(nameof(AddActive));
                 }
                 else
                 {
                     OnPropertyChanged(propertyName);
                 }
                 // The selection count decides whether delete and rename may run.
-                if (propertyName == "SelectedPlayers")
+                if (propertyName == nameof(viewModel.SelectedPlayers))
                 {
                     DeleteSelectedCommand.ChangeCanExecute();
                     ActivateRenameForSelectedCommand.ChangeCanExecute();
                 }
-                if (propertyName == "RenamePairName")
+                if (propertyName == nameof(RenamePairName))
                 {
                     RenamePairCommand.ChangeCanExecute();
                 }
                 // The add command depends on both the pair name and the app id, so a change to
                 // either re-checks it.
-                if (propertyName == "AddAppId" || propertyName == "AddPairName")
+                if (propertyName == nameof(AddAppId) || propertyName == nameof(AddPairName))
                 {
                     AddPairCommand.ChangeCanExecute();
                 }

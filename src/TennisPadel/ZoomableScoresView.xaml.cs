@@ -13,7 +13,7 @@ public partial class ZoomableScoresView : ContentView
     /// </summary>
     public static readonly BindableProperty TitleProperty = BindableProperty.Create
     (
-        propertyName: "Title",
+        propertyName: nameof(Title),
         returnType: typeof(string),
         declaringType: typeof(ZoomableScoresView),
         defaultValue: "",
@@ -22,7 +22,7 @@ public partial class ZoomableScoresView : ContentView
 
     public static readonly BindableProperty LeftScoreProperty = BindableProperty.Create
     (
-        propertyName: "LeftScore",
+        propertyName: nameof(LeftScore),
         returnType: typeof(string),
         declaringType: typeof(ZoomableScoresView),
         defaultValue: "",

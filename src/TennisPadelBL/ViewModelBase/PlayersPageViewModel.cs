@@ -122,8 +122,8 @@ namespace TennisPadelBL.ViewModelBase
                     Player2s.Add(NewPlayer);
                 }
                 NewPlayer = "";
-                OnPropertyChanged("Player1s");
-                OnPropertyChanged("Player2s");
+                OnPropertyChanged(nameof(Player1s));
+                OnPropertyChanged(nameof(Player2s));
             }
         }
 
@@ -133,8 +133,8 @@ namespace TennisPadelBL.ViewModelBase
             await SetPlayers();
             Player1s.Remove(player);
             Player2s.Remove(player);
-            OnPropertyChanged("Player1s");
-            OnPropertyChanged("Player2s");
+            OnPropertyChanged(nameof(Player1s));
+            OnPropertyChanged(nameof(Player2s));
         }
 
         public ObservableCollection<string> Players { get; set; }
