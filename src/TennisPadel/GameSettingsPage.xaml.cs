@@ -128,7 +128,7 @@ public partial class GameSettingsPage : ContentPage
         return false;
     }
 
-    private bool CanChangeSettings(object foo)
+    private bool CanChangeSettings(object parameter)
     {
         return appInstance.Rules != null && !SameSettings(appInstance.Rules);
     }

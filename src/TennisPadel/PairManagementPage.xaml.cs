@@ -72,8 +72,8 @@ public partial class PairManagementPage : ContentPage
         AddPairCommand = new Command(viewModel.AddPair, () => viewModel.CanAddPair() && !Busy);
         AddAppIdResetCommand = new Command(viewModel.AddAppIdReset);
         DeactivateAddCommand = new Command(viewModel.DeactivateAdd);
-        DeleteSelectedCommand = new Command(viewModel.DeleteSelected, CanInvoke);
-        ActivateRenameForSelectedCommand = new Command(viewModel.ActivateRenameForSelected, CanInvoke1);
+        DeleteSelectedCommand = new Command(viewModel.DeleteSelected, CanDeleteSelected);
+        ActivateRenameForSelectedCommand = new Command(viewModel.ActivateRenameForSelected, CanActivateRenameForSelected);
         RenamePairCommand = new Command(viewModel.RenamePair, () => viewModel.CanRenamePair() && !Busy);
         DeactivateRenameForSelectedCommand = new Command(viewModel.DeactivateRenameForSelected);
         RefreshCommand = new Command(async () => await viewModel.ShowScreen());
@@ -83,11 +83,11 @@ public partial class PairManagementPage : ContentPage
     }
 
     /// <summary>
-    /// Lets a command require at least one selected pair, while CanInvoke1 requires exactly one.
-    /// With two pairs selected, only the first check passes, and both fail while busy.
+    /// Delete requires at least one selected pair, while CanActivateRenameForSelected requires exactly
+    /// one. With two pairs selected, only the first check passes, and both fail while busy.
     /// </summary>
-    private bool CanInvoke() => viewModel.SelectedPlayers.Count > 0 && !Busy;
-    private bool CanInvoke1() => viewModel.SelectedPlayers.Count == 1 && !Busy;
+    private bool CanDeleteSelected() => viewModel.SelectedPlayers.Count > 0 && !Busy;
+    private bool CanActivateRenameForSelected() => viewModel.SelectedPlayers.Count == 1 && !Busy;
 
     private void RelayPropertyChanged(string[] propertyNames)
     {

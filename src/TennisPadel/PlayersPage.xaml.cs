@@ -42,18 +42,18 @@ public partial class PlayersPage : ContentPage
         viewModel?.AddPlayer();
     }
 
-    private bool CanAddPlayer(object foo)
+    private bool CanAddPlayer(object parameter)
     {
-        return viewModel?.CanAddPlayer(foo) ?? false;
+        return viewModel?.CanAddPlayer(parameter) ?? false;
     }
 
     private void RemovePlayer(string player)
     {
         viewModel?.RemovePlayer(player);
     }
-    private bool CanStartNewGame(object foo)
+    private bool CanStartNewGame(object parameter)
     {
-        return viewModel?.CanStartNewGame(foo) ?? false;
+        return viewModel?.CanStartNewGame(parameter) ?? false;
     }
 
     private void ResumeLastMatch(object e)
