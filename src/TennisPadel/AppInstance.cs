@@ -71,7 +71,7 @@ namespace TennisPadel
 
         public static void OnAppIdInitialized(string appId, string appInstanceName)
         {
-            Trace.Write($"AppId Initialized " + appId);            
+            Trace.Write("AppId Initialized " + appId);            
             instance = new AppInstance(appId, appInstanceName);
         }
     }

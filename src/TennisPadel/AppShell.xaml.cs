@@ -1,11 +1,9 @@
-namespace TennisPadel {
-    using global::System;
-    
-    
-    public partial class AppShell : global::Microsoft.Maui.Controls.Shell {
-        
-        public AppShell() {
-            this.InitializeComponent();
-        }
+namespace TennisPadel;
+
+public partial class AppShell : Shell
+{
+    public AppShell()
+    {
+        InitializeComponent();
     }
 }

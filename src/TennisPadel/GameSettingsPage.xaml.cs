@@ -163,7 +163,7 @@ public partial class GameSettingsPage : ContentPage
         {
             Crashes.TrackError(ex);
             Crashes.TrackError(ex);
-            logger.LogError(ex, $"Error changing settings");
+            logger.LogError(ex, "Error changing settings");
             await DisplayAlert(UIHelper.GetTranslation("TP_Error"), UIHelper.GetTranslation("TP_ConnectionErrorMessage"), UIHelper.GetTranslation("TP_Ok"));
         }
     }

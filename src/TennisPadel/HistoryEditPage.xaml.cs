@@ -98,7 +98,7 @@ public partial class HistoryEditPage : ContentPage
     {
         base.OnAppearing();
 
-        var storagePartitionKey = await appInstance.LocalStorageDefault.GetString(TennisPadelBL.ILocalStorage.StringSetting.PartitionKey);
+        var storagePartitionKey = await appInstance.LocalStorageDefault.GetString(ILocalStorage.StringSetting.PartitionKey);
         storageFunctions = appInstance.GetStorageFunctions(storagePartitionKey);
 
         try

@@ -77,8 +77,7 @@ public static class MauiProgram
 #endif
 
 
-        var result = builder.Build();
-		return result;
+        return builder.Build();
 	}
 
 

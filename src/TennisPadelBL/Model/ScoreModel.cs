@@ -20,7 +20,7 @@ namespace TennisPadelBL.Model
         public string Games2 => ScoreArray[4];
         public string Sets2 => ScoreArray[5];
 
-        public string TimeString { get { DateTimeOffset dto = ScoreTable.PointTime;  dto = dto.ToLocalTime(); return dto.ToString("HH:mm:ss", cultureInfo); } }
+        public string TimeString => ScoreTable.PointTime.ToLocalTime().ToString("HH:mm:ss", cultureInfo);
 
         private ScoreModel(Score? scoreTable, string translationAnd, CultureInfo? cultureInfo = null)
         {

@@ -214,7 +214,7 @@ namespace TennisPadelBL.SignalR
             {
                 if (acceptSelf || UserId != pongSenderUserId)
                 {
-                    Trace.WriteLine($"PongOk");
+                    Trace.WriteLine("PongOk");
                      result = true;
                     waitHandle.Set();
                 }

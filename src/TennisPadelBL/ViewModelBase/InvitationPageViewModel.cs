@@ -123,7 +123,7 @@ namespace TennisPadelBL.ViewModelBase
                 {
                     rules = AppInstanceDefault.Rules;
                     InvitationCode = RandomStringGenerator.Instance.GetRandomCode(RandomStringGenerator.CodeOptions.All);
-                    AppInstanceDefault.SignalRHelperDefault.OnCodeReceived = new ConnectClient.CodeReceived(OnCodeReceived);
+                    AppInstanceDefault.SignalRHelperDefault.OnCodeReceived = OnCodeReceived;
                 }
                 catch (Exception ex)
                 {

@@ -166,7 +166,7 @@ namespace TennisPadelBL.ViewModelBase
 
         public async Task NotifyMasterDeviceStarted()
         {
-            var storageFunctions = AppInstanceDefault.GetStorageFunctions(TennisPadel_ClientServerShared.RandomStringGenerator.Instance.GetPlayerId());
+            var storageFunctions = AppInstanceDefault.GetStorageFunctions(RandomStringGenerator.Instance.GetPlayerId());
             var existingPairs = await storageFunctions.RetrievePairs();
             if (existingPairs != null && existingPairs.Count > 0)
             {

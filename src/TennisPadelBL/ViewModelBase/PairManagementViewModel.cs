@@ -185,7 +185,7 @@ namespace TennisPadelBL.ViewModelBase
             RenameActive = false;
 
             AppInstanceDefault.SignalRHelperDefault.OnAfterGameJoined = onApproveingStarted;
-            AppInstanceDefault.SignalRHelperDefault.OnCodeReceived = new ConnectClient.CodeReceived(OnCodeReceived);
+            AppInstanceDefault.SignalRHelperDefault.OnCodeReceived = OnCodeReceived;
             try
             {
                 var partitionKey = await AppInstanceDefault.LocalStorageDefault.GetString(ILocalStorage.StringSetting.PartitionKey);

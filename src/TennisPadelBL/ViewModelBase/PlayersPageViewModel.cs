@@ -159,8 +159,7 @@ namespace TennisPadelBL.ViewModelBase
             }
 
             OnPropertyChanged(nameof(MatchTypes));
-            string matchType = await LocalStorageDefault.GetString(StringSetting.TennisOrPadel);
-            MatchType = matchType;
+            MatchType = await LocalStorageDefault.GetString(StringSetting.TennisOrPadel);
 
             OnPropertyChanged(nameof(SpecialVersionVisible));
             OnPropertyChanged(nameof(SpecialVersion));

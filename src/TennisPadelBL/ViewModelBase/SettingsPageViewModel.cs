@@ -148,8 +148,8 @@ namespace TennisPadelBL.ViewModelBase
         private async Task InitPlayerOnLeft(string onLeft, bool wearOs)
         {
             const string screenLeft = " ruudulla vasemmalla";
-            string server1 = $"Aloittaja(t)";
-            string server2 = $"Syöttäjä(t)";
+            string server1 = "Aloittaja(t)";
+            string server2 = "Syöttäjä(t)";
 
             if (!wearOs)
             {
@@ -246,8 +246,7 @@ namespace TennisPadelBL.ViewModelBase
             await InitPlayerOnLeft(onLeft, wearOs);
             string sideChange = await LocalStorageDefault.GetString(StringSetting.SideChange);
             InitSideChange(sideChange);
-            string matchType = await LocalStorageDefault.GetString(StringSetting.TennisOrPadel);
-            MatchType = matchType;
+            MatchType = await LocalStorageDefault.GetString(StringSetting.TennisOrPadel);
             VibrateInUse = await LocalStorageDefault.GetBoolean(BooleanSetting.VibrateInUse);
             KeepScreenOn = await LocalStorageDefault.GetBoolean(BooleanSetting.KeepScreenOn);
             AppInstanceDefault.SignalRHelperDefault.OnAfterGameJoined = NavigateToMain;
